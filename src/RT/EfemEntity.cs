@@ -118,12 +118,12 @@ namespace EFEM.RT
             Name = "Efem";
             IsOnlineMode = true;
 
-            LPs = new List<ModuleName>(DeviceManager.Instance.LpNames);
+            LPs = new List<ModuleName>(Singleton<DeviceManager>.Instance.LpNames);
             foreach (var lp in LPs)
             {
                 _trigLpPresent[lp] = new RD_TRIG();
             }
-            LLs = new List<string>(DeviceManager.Instance.LLNames);
+            LLs = new List<string>(Singleton<DeviceManager>.Instance.LLNames);
 
             int port = 13000;
             if (!SC.ContainsItem("System.EfemPortNumber"))
@@ -1249,8 +1249,8 @@ namespace EFEM.RT
         private uint GetLlData1()
         {
             uint data = 0;
-            data |= (uint)(LoadLockDevice.LoadLockAtmDoorState == DoorStateEnum.Open  ? 1 << 4 : 0);                // 1b : LL ATM DOOR Open
-            data |= (uint)(LoadLockDevice.LoadLockVtmDoorState == DoorStateEnum.Open  ? 1 << 5 : 0);
+            data |= (uint)(LoadLockDevice.LoadLockAtmDoorState == LoadLockDoorState.Opened ? 1 << 4 : 0);                // 1b : LL ATM DOOR Open
+            data |= (uint)(LoadLockDevice.LoadLockVtmDoorState == LoadLockDoorState.Opened ? 1 << 5 : 0);
             return data;
         }
 

@@ -155,7 +155,7 @@ namespace EFEM.RT.Devices
             // Reports the size of the wafer record in slot 0 only.
             DATA.Subscribe($"{this.Name}.WaferSizeByWafer", () => WaferManager.Instance.GetWaferSize(ModuleHelper.Converter(Name), 0));
 
-            IsMapped = false;
+            _isMapped = false;
             DATA.Subscribe($"{this.Name}.BufferQuantity", () => Singleton<Aitex.Core.RT.Device.DeviceDefineManager>.Instance.GetValue<int>("BufferQuantity") ?? 0);
             DATA.Subscribe($"{this.Name}.BufferSlot", () => Singleton<Aitex.Core.RT.Device.DeviceDefineManager>.Instance.GetValue<int>("BufferSlot") ?? 0);
             return base.Initialize();

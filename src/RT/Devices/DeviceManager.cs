@@ -26,7 +26,7 @@ using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
 using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
 using EFEM.RT.Devices.LoadPorts.Fortrend;
 using System.Text.RegularExpressions;
-using Buffer = EFEM.RT.Devices.BufferStation.Buffer;
+using Buffer = EFEM.RT.Devices.Buffer;
 using EFEM.RT.Devices.LoadPorts.JetOpenCst;
 using EFEM.RT.Devices.LoadPorts.SmartTagReader;
 

@@ -19,6 +19,7 @@ namespace EFEM.RT.Devices
 
     public class LoadLockDevice : BaseDevice, IDevice
     {
+        public int YOffset { get; set; }
         private IoSensor _sensorDoorOpen;
         private IoSensor _sensorArmExtendEnable;
         private IoTrigger _triggerSafetytoPM;

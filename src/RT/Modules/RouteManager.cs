@@ -1833,10 +1833,10 @@ namespace EFEM.RT.Modules
 
             if (DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort1.ToString()) != null)
                 if (DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort1.ToString()).State == DeviceState.Error)
-                    DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort1.ToString()).CheckToPostMessage((int)LoadPortEntity.MSG.Reset);
+                    DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort1.ToString()).CheckToPostMessage((int)LoadPortEntity.MSG.RESET);
             if (DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort2.ToString()) != null)
                 if (DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort2.ToString()).State == DeviceState.Error)
-                    DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort2.ToString()).CheckToPostMessage((int)LoadPortEntity.MSG.Reset);
+                    DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort2.ToString()).CheckToPostMessage((int)LoadPortEntity.MSG.RESET);
 
             // LoadPort1 and LoadPort2 get a Reset whenever they are in Error, whatever state this
             // module is in. The module itself only moves to Idle when it was in Error; from any

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using Aitex.Core.RT.Equipment;
+using Aitex.Core.Common;
 using Aitex.Core.RT.Log;
 using Aitex.Core.RT.Event;
 using Aitex.Core.RT.SCCore;

@@ -1048,7 +1048,7 @@ namespace EFEM.RT.Routines
                 }
                 else if (ModuleHelper.IsCoolingBuffer(chamber) || ModuleHelper.IsAligner(chamber))
                 {
-                    var ioCoolBuffer = CoolBuffer(chamber);
+                    var ioCoolBuffer = GetCoolBuffer(chamber);
                     if (SC.GetValue<bool>("System.EnableAutoMappingSize"))
                     {
                         var substrateSize = Singleton<WaferManager>.Instance.GetWaferSize(ModuleName.Robot, blade == Hand.Blade1 ? 0 : 1);

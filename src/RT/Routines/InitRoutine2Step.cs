@@ -5,14 +5,14 @@ using MECF.Framework.Common.SubstrateTrackings;
 using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
 using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot;
 using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
-using Torrozo.Core.Common;
-using Torrozo.Core.RT.Routine;
-using Torrozo.Core.RT.Device;
-using Torrozo.Core.RT.Event;
-using Torrozo.Core.RT.SCCore;
-using Torrozo.Core.RT.Fsm;
+using Aitex.Core.Common;
+using Aitex.Core.RT.Routine;
+using Aitex.Core.RT.Device;
+using Aitex.Core.RT.Event;
+using Aitex.Core.RT.SCCore;
+using Aitex.Core.RT.Fsm;
 using EFEM.RT.Devices;
-using Torrozo.Core.Util;
+using Aitex.Core.Util;
 
 namespace EFEM.RT.Routines
 {
@@ -404,7 +404,7 @@ namespace EFEM.RT.Routines
 		/// <summary>
 		/// The step is finished when the buffer reports not Busy within time seconds.
 		/// </summary>
-		public void CooingbufferHome(int id, Torrozo.Core.RT.Device.Unit.IoCoolingBuffer device, string name, int time, Action<string> notify, Action<string> error)
+		public void CooingbufferHome(int id, Aitex.Core.RT.Device.Unit.IoCoolingBuffer device, string name, int time, Action<string> notify, Action<string> error)
 		{
 			Tuple<bool, Result> resultTuple = ExecuteAndWait(id, () =>
 			{

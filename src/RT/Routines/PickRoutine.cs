@@ -14,7 +14,7 @@ using System;
 
 namespace EFEM.RT.Routines
 {
-    public class PickRoutine : CommonRoutine, IRoutine, EFEM.RT.IEfemPickRoutine
+    public class PickRoutine : CommonRoutine, IRoutine, IEfemPickRoutine
     {
         private enum Pick
         {

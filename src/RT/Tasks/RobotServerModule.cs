@@ -1,4 +1,3 @@
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPort;
 using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
 using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
 using Aitex.Core.RT.Device;
