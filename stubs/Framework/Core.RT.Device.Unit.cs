@@ -51,41 +51,6 @@ using Automation.BDaq;
 
 namespace Aitex.Core.RT.Device.Unit
 {
-    public class E84Passiver : BaseDevice
-    {
-        public bool DiBusy { get; }
-        public bool DiCompt { get; }
-        public bool DiCont { get; }
-        public bool DiCS0 { get; }
-        public bool DiCS1 { get; }
-        public bool DiTrReq { get; }
-        public bool DiValid { get; }
-        public bool DoES { get; }
-        public bool DoHOAvbl { get; }
-        public bool DoLoadReq { get; }
-        public bool DoReady { get; }
-        public bool DoUnloadReq { get; }
-        public bool SetAMHS(out string reason) { throw new NotImplementedException(); }
-        public bool SetManual(out string reason) { throw new NotImplementedException(); }
-    }
-
-    public enum IndicatorType { Access, Alarm, Load, Placement, Presence, Status1, Status2, Unload }
-
-    public class IoCoolingBuffer : BaseDevice
-    {
-        public bool Busy { get; }
-        public bool CheckMovedDown() { throw new NotImplementedException(); }
-        public bool CheckMovedUp() { throw new NotImplementedException(); }
-        public bool CheckPinDown() { throw new NotImplementedException(); }
-        public bool CheckPinUp() { throw new NotImplementedException(); }
-        public bool Error { get; }
-        public bool GotoPosition(int offsetY, int offsetZ, Hand blade, List<PathStep> path, out string reason) { throw new NotImplementedException(); }
-        public bool Home(out string reason) { throw new NotImplementedException(); }
-        public ModuleName ModuleName { get; }
-        public bool Move(WaferSize size, bool isUp, out string reason) { throw new NotImplementedException(); }
-        public bool Moving { get; }
-    }
-
     public class IoSensor : BaseDevice
     {
         public event Action<IoSensor, bool> OnSignalChanged;
@@ -116,10 +81,6 @@ namespace Aitex.Core.RT.Device.Unit
     public enum LightState { LightBlink, LightOff, LightOn }
 
     public enum LightType { LightBlue, LightBuzzer1, LightGreen, LightRed, LightYellow }
-
-    public enum LoadPortMsg { Error, ErrorOccur, FinishFunc, HomeOver, MapOver, ResetOver, UnloadOver }
-
-    public enum LoadPortStateEnum { ERROR, Error, INITIALIZED, mapping }
 
     public class SignalLight
     {

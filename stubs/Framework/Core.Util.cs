@@ -96,7 +96,9 @@ namespace Aitex.Core.Util
 
     public class Singleton<T> where T : class, new()
     {
+        private static readonly Lazy<T> _instance = new Lazy<T>(() => new T());
+
         public Singleton() { }
-        public static T Instance { get; }
+        public static T Instance => _instance.Value;
     }
 }
