@@ -1,59 +1,72 @@
-// Stand-in for the external equipment framework (Aitex.Core.RT.DBCore): the members the EFEM RT code calls.
+// Stand-in for the external equipment framework (Aitex.Core.RT.DBCore): the database through Npgsql.
+// Initialize creates the database if it is missing and applies the schema file.
 using System;
-using System.Collections.Generic;
-using System.IO.Ports;
-using System.Xml;
-using System.Windows.Controls;
-using Aitex.Core.Account;
-using Aitex.Core.Common;
-using Aitex.Core.RT.ConfigCenter;
-using Aitex.Core.RT.DBCore;
-using Aitex.Core.RT.DataCenter;
-using Aitex.Core.RT.DataCollection;
-using Aitex.Core.RT.Device;
-using Aitex.Core.RT.Device.Unit;
-using Aitex.Core.RT.Event;
-using Aitex.Core.RT.Fsm;
-using Aitex.Core.RT.IOCore;
+using System.IO;
 using Aitex.Core.RT.Log;
-using Aitex.Core.RT.OperationCenter;
-using Aitex.Core.RT.Routine;
-using Aitex.Core.RT.SCCore;
-using Aitex.Core.UI.MVVM;
 using Aitex.Core.Util;
-using Aitex.Core.WCF;
-using Aitex.Common.Util;
-using Aitex.Sorter.Common;
-using Aitex.Sorter.RT.Module;
-using MECF.Framework.Common.CommonData;
-using MECF.Framework.Common.Communications;
-using MECF.Framework.Common.Equipment;
-using MECF.Framework.Common.IOCore;
-using MECF.Framework.Common.Robots;
-using MECF.Framework.Common.SCCore;
-using MECF.Framework.Common.SubstrateTrackings;
-using MECF.Framework.RT.Core.Applications;
-using MECF.Framework.RT.Core.Backend;
-using MECF.Framework.RT.Core.IoProviders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.BufferStations;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.CarrierIDReaderBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronRFID;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.FFUs.AAF;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.OcrReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
-using Automation.BDaq;
+using Npgsql;
 
 namespace Aitex.Core.RT.DBCore
 {
     public class DatabaseManager : Singleton<DatabaseManager>
     {
-        public void Initialize(string connectionString, string dbName, string sqlModelFile) { throw new NotImplementedException(); }
-        public void Terminate() { throw new NotImplementedException(); }
+        private string _connectionString;
+
+        public void Initialize(string connectionString, string dbName, string sqlModelFile)
+        {
+            try
+            {
+                using (var server = new NpgsqlConnection(connectionString))
+                {
+                    server.Open();
+                    using (var exists = new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = @name", server))
+                    {
+                        exists.Parameters.AddWithValue("name", dbName);
+                        if (exists.ExecuteScalar() == null)
+                        {
+                            using (var create = new NpgsqlCommand($"CREATE DATABASE \"{dbName}\"", server))
+                                create.ExecuteNonQuery();
+                        }
+                    }
+                }
+
+                _connectionString = new NpgsqlConnectionStringBuilder(connectionString) { Database = dbName }.ConnectionString;
+                using (var connection = new NpgsqlConnection(_connectionString))
+                {
+                    connection.Open();
+                    using (var model = new NpgsqlCommand(File.ReadAllText(sqlModelFile), connection))
+                        model.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                _connectionString = null;
+                LOG.Write(ex);
+            }
+        }
+
+        /// <summary>Runs one statement with positional parameters @p0, @p1, …; nothing happens without a database.</summary>
+        internal void Execute(string sql, params object[] args)
+        {
+            if (_connectionString == null)
+                return;
+            try
+            {
+                using (var connection = new NpgsqlConnection(_connectionString))
+                using (var command = new NpgsqlCommand(sql, connection))
+                {
+                    for (int i = 0; i < args.Length; i++)
+                        command.Parameters.AddWithValue("p" + i, args[i] ?? DBNull.Value);
+                    connection.Open();
+                    command.ExecuteNonQuery();
+                }
+            }
+            catch (Exception ex)
+            {
+                LOG.Write(ex);
+            }
+        }
+
+        public void Terminate() { _connectionString = null; }
     }
 }

@@ -1,70 +1,56 @@
-// Stand-in for the external equipment framework (Aitex.Core.RT.DataCenter): the members the EFEM RT code calls.
+// Stand-in for the external equipment framework (Aitex.Core.RT.DataCenter): a registry of named data values.
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
-using System.Xml;
-using System.Windows.Controls;
-using Aitex.Core.Account;
-using Aitex.Core.Common;
-using Aitex.Core.RT.ConfigCenter;
-using Aitex.Core.RT.DBCore;
-using Aitex.Core.RT.DataCenter;
-using Aitex.Core.RT.DataCollection;
-using Aitex.Core.RT.Device;
-using Aitex.Core.RT.Device.Unit;
-using Aitex.Core.RT.Event;
-using Aitex.Core.RT.Fsm;
-using Aitex.Core.RT.IOCore;
 using Aitex.Core.RT.Log;
-using Aitex.Core.RT.OperationCenter;
-using Aitex.Core.RT.Routine;
-using Aitex.Core.RT.SCCore;
-using Aitex.Core.UI.MVVM;
 using Aitex.Core.Util;
-using Aitex.Core.WCF;
-using Aitex.Common.Util;
-using Aitex.Sorter.Common;
-using Aitex.Sorter.RT.Module;
-using MECF.Framework.Common.CommonData;
-using MECF.Framework.Common.Communications;
-using MECF.Framework.Common.Equipment;
-using MECF.Framework.Common.IOCore;
-using MECF.Framework.Common.Robots;
-using MECF.Framework.Common.SCCore;
-using MECF.Framework.Common.SubstrateTrackings;
-using MECF.Framework.RT.Core.Applications;
-using MECF.Framework.RT.Core.Backend;
-using MECF.Framework.RT.Core.IoProviders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.BufferStations;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.CarrierIDReaderBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronRFID;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.FFUs.AAF;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.OcrReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
-using Automation.BDaq;
 
 namespace Aitex.Core.RT.DataCenter
 {
     public static class DATA
     {
-        public static object Poll(string key) { throw new NotImplementedException(); }
-        public static object Poll(string module, string key) { throw new NotImplementedException(); }
-        public static void Subscribe(string key, Func<object> getter, SubscriptionAttribute.FLAG flag = SubscriptionAttribute.FLAG.IgnoreSaveDB) { throw new NotImplementedException(); }
-        public static void Subscribe(string module, string key, Func<object> getter, SubscriptionAttribute.FLAG flag = SubscriptionAttribute.FLAG.IgnoreSaveDB) { throw new NotImplementedException(); }
+        internal static readonly Dictionary<string, Tuple<Func<object>, SubscriptionAttribute.FLAG>> Items =
+            new Dictionary<string, Tuple<Func<object>, SubscriptionAttribute.FLAG>>();
+
+        public static object Poll(string key)
+        {
+            Func<object> getter;
+            lock (Items)
+            {
+                if (!Items.TryGetValue(key, out var item))
+                    return null;
+                getter = item.Item1;
+            }
+            try
+            {
+                return getter();
+            }
+            catch (Exception ex)
+            {
+                LOG.Write(ex);
+                return null;
+            }
+        }
+
+        public static object Poll(string module, string key) { return Poll(module + "." + key); }
+
+        public static void Subscribe(string key, Func<object> getter, SubscriptionAttribute.FLAG flag = SubscriptionAttribute.FLAG.IgnoreSaveDB)
+        {
+            lock (Items)
+                Items[key] = Tuple.Create(getter, flag);
+        }
+
+        public static void Subscribe(string module, string key, Func<object> getter, SubscriptionAttribute.FLAG flag = SubscriptionAttribute.FLAG.IgnoreSaveDB)
+        {
+            Subscribe(module + "." + key, getter, flag);
+        }
     }
 
     public class DataManager : Singleton<DataManager>
     {
-        public void Initialize() { throw new NotImplementedException(); }
+        public void Initialize() { }
     }
 
-    public class SubscriptionAttribute
+    public class SubscriptionAttribute : Attribute
     {
         public enum FLAG { IgnoreSaveDB, SaveDB }
     }

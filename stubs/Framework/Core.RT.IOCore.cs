@@ -1,100 +1,92 @@
-// Stand-in for the external equipment framework (Aitex.Core.RT.IOCore): the members the EFEM RT code calls.
+// Stand-in for the external equipment framework (Aitex.Core.RT.IOCore): the IO map. Each point is one
+// index in its source's buffer (a source is one IO provider, e.g. System.dio000).
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
-using System.Xml;
-using System.Windows.Controls;
-using Aitex.Core.Account;
-using Aitex.Core.Common;
-using Aitex.Core.RT.ConfigCenter;
-using Aitex.Core.RT.DBCore;
-using Aitex.Core.RT.DataCenter;
-using Aitex.Core.RT.DataCollection;
-using Aitex.Core.RT.Device;
-using Aitex.Core.RT.Device.Unit;
-using Aitex.Core.RT.Event;
-using Aitex.Core.RT.Fsm;
-using Aitex.Core.RT.IOCore;
-using Aitex.Core.RT.Log;
-using Aitex.Core.RT.OperationCenter;
-using Aitex.Core.RT.Routine;
-using Aitex.Core.RT.SCCore;
-using Aitex.Core.UI.MVVM;
-using Aitex.Core.Util;
-using Aitex.Core.WCF;
-using Aitex.Common.Util;
-using Aitex.Sorter.Common;
-using Aitex.Sorter.RT.Module;
-using MECF.Framework.Common.CommonData;
-using MECF.Framework.Common.Communications;
-using MECF.Framework.Common.Equipment;
-using MECF.Framework.Common.IOCore;
-using MECF.Framework.Common.Robots;
-using MECF.Framework.Common.SCCore;
-using MECF.Framework.Common.SubstrateTrackings;
-using MECF.Framework.RT.Core.Applications;
-using MECF.Framework.RT.Core.Backend;
+using System.Linq;
 using MECF.Framework.RT.Core.IoProviders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.BufferStations;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.CarrierIDReaderBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronRFID;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.FFUs.AAF;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.OcrReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
-using Automation.BDaq;
 
 namespace Aitex.Core.RT.IOCore
 {
-    public class AIAccessor
+    public class IoAccessor
     {
+        internal IoAccessor(string name, string source, int index, string addr, string description)
+        {
+            Name = name;
+            Source = source;
+            Index = index;
+            Addr = addr;
+            Description = description;
+        }
+
         public string Addr { get; }
         public string Description { get; }
         public int Index { get; }
         public string Name { get; }
-        public short Value { get; }
+        internal string Source { get; }
     }
 
-    public class AOAccessor
+    public class DIAccessor : IoAccessor
     {
-        public string Addr { get; }
-        public string Description { get; }
-        public int Index { get; }
-        public string Name { get; }
-        public short Value { get; set; }
+        internal DIAccessor(string name, string source, int index, string addr, string description) : base(name, source, index, addr, description) { }
+
+        public bool Value => IoBuffer.Instance.GetDi(Source, Index);
     }
 
-    public class DIAccessor
+    public class DOAccessor : IoAccessor
     {
-        public string Addr { get; }
-        public string Description { get; }
-        public int Index { get; }
-        public string Name { get; }
-        public bool Value { get; }
+        internal DOAccessor(string name, string source, int index, string addr, string description) : base(name, source, index, addr, description) { }
+
+        public bool Value
+        {
+            get { return IoBuffer.Instance.GetDo(Source, Index); }
+            set { IoBuffer.Instance.SetDo(Source, Index, value); }
+        }
+
+        public bool SetValue(bool value, out string reason)
+        {
+            reason = string.Empty;
+            Value = value;
+            return true;
+        }
     }
 
-    public class DOAccessor
+    public class AIAccessor : IoAccessor
     {
-        public string Addr { get; }
-        public string Description { get; }
-        public int Index { get; }
-        public string Name { get; }
-        public bool SetValue(bool value, out string reason) { throw new NotImplementedException(); }
-        public bool Value { get; set; }
+        internal AIAccessor(string name, string source, int index, string addr, string description) : base(name, source, index, addr, description) { }
+
+        public short Value => IoBuffer.Instance.GetAi(Source, Index);
+    }
+
+    public class AOAccessor : IoAccessor
+    {
+        internal AOAccessor(string name, string source, int index, string addr, string description) : base(name, source, index, addr, description) { }
+
+        public short Value
+        {
+            get { return IoBuffer.Instance.GetAo(Source, Index); }
+            set { IoBuffer.Instance.SetAo(Source, Index, value); }
+        }
     }
 
     public static class IO
     {
-        public static Dictionary<string, DIAccessor> DI { get; }
-        public static Dictionary<string, DOAccessor> DO { get; }
-        public static List<AIAccessor> GetAiList(string source) { throw new NotImplementedException(); }
-        public static List<AOAccessor> GetAoList(string source) { throw new NotImplementedException(); }
-        public static List<DIAccessor> GetDiList(string source) { throw new NotImplementedException(); }
-        public static List<DOAccessor> GetDoList(string source) { throw new NotImplementedException(); }
+        public static Dictionary<string, DIAccessor> DI { get; } = new Dictionary<string, DIAccessor>();
+        public static Dictionary<string, DOAccessor> DO { get; } = new Dictionary<string, DOAccessor>();
+        internal static Dictionary<string, AIAccessor> AI { get; } = new Dictionary<string, AIAccessor>();
+        internal static Dictionary<string, AOAccessor> AO { get; } = new Dictionary<string, AOAccessor>();
+
+        public static List<AIAccessor> GetAiList(string source) { return List(AI, source); }
+        public static List<AOAccessor> GetAoList(string source) { return List(AO, source); }
+        public static List<DIAccessor> GetDiList(string source) { return List(DI, source); }
+        public static List<DOAccessor> GetDoList(string source) { return List(DO, source); }
+
+        internal static DIAccessor FindDi(string name) { return DI.TryGetValue(name, out DIAccessor io) ? io : null; }
+        internal static DOAccessor FindDo(string name) { return DO.TryGetValue(name, out DOAccessor io) ? io : null; }
+
+        private static List<T> List<T>(Dictionary<string, T> points, string source) where T : IoAccessor
+        {
+            var list = points.Values.Where(x => x.Source == source).OrderBy(x => x.Index).ToList();
+            return list.Count == 0 ? null : list;
+        }
     }
 }

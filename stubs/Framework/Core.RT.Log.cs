@@ -1,69 +1,48 @@
-// Stand-in for the external equipment framework (Aitex.Core.RT.Log): the members the EFEM RT code calls.
+// Stand-in for the external equipment framework (Aitex.Core.RT.Log): a log file per day under Logs/.
 using System;
-using System.Collections.Generic;
-using System.IO.Ports;
-using System.Xml;
-using System.Windows.Controls;
-using Aitex.Core.Account;
-using Aitex.Core.Common;
-using Aitex.Core.RT.ConfigCenter;
-using Aitex.Core.RT.DBCore;
-using Aitex.Core.RT.DataCenter;
-using Aitex.Core.RT.DataCollection;
-using Aitex.Core.RT.Device;
-using Aitex.Core.RT.Device.Unit;
-using Aitex.Core.RT.Event;
-using Aitex.Core.RT.Fsm;
-using Aitex.Core.RT.IOCore;
-using Aitex.Core.RT.Log;
-using Aitex.Core.RT.OperationCenter;
-using Aitex.Core.RT.Routine;
-using Aitex.Core.RT.SCCore;
-using Aitex.Core.UI.MVVM;
+using System.IO;
 using Aitex.Core.Util;
-using Aitex.Core.WCF;
-using Aitex.Common.Util;
-using Aitex.Sorter.Common;
-using Aitex.Sorter.RT.Module;
-using MECF.Framework.Common.CommonData;
-using MECF.Framework.Common.Communications;
-using MECF.Framework.Common.Equipment;
-using MECF.Framework.Common.IOCore;
-using MECF.Framework.Common.Robots;
-using MECF.Framework.Common.SCCore;
-using MECF.Framework.Common.SubstrateTrackings;
-using MECF.Framework.RT.Core.Applications;
-using MECF.Framework.RT.Core.Backend;
-using MECF.Framework.RT.Core.IoProviders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.BufferStations;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.CarrierIDReaderBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronRFID;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.FFUs.AAF;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.OcrReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
-using Automation.BDaq;
 
 namespace Aitex.Core.RT.Log
 {
     public static class LOG
     {
-        public static void Error(string message) { throw new NotImplementedException(); }
-        public static void Info(string message) { throw new NotImplementedException(); }
-        public static void Warning(string message) { throw new NotImplementedException(); }
-        public static void Write(Exception ex) { throw new NotImplementedException(); }
-        public static void Write(string message, int level) { throw new NotImplementedException(); }
-        public static void Write(string message) { throw new NotImplementedException(); }
+        private static readonly object _locker = new object();
+
+        public static void Error(string message) { Write("ERROR", message); }
+
+        public static void Info(string message) { Write("INFO", message); }
+
+        public static void Warning(string message) { Write("WARN", message); }
+
+        public static void Write(Exception ex) { Write("ERROR", ex.ToString()); }
+
+        public static void Write(string message, int level) { Write("L" + level, message); }
+
+        public static void Write(string message) { Write("INFO", message); }
+
+        private static void Write(string level, string message)
+        {
+            try
+            {
+                string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs");
+                lock (_locker)
+                {
+                    Directory.CreateDirectory(dir);
+                    File.AppendAllText(Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd") + ".log"),
+                        $"{DateTime.Now:HH:mm:ss.fff} {level} {message}{Environment.NewLine}");
+                }
+            }
+            catch (IOException)
+            {
+            }
+        }
     }
 
     public class LogManager : Singleton<LogManager>
     {
-        public void Initialize() { throw new NotImplementedException(); }
-        public void Terminate() { throw new NotImplementedException(); }
+        public void Initialize() { LOG.Write("log started"); }
+
+        public void Terminate() { LOG.Write("log stopped"); }
     }
 }

@@ -1,65 +1,39 @@
-// Stand-in for the external equipment framework (Aitex.Core.RT.OperationCenter): the members the EFEM RT code calls.
+// Stand-in for the external equipment framework (Aitex.Core.RT.OperationCenter): a registry of named operations.
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
-using System.Xml;
-using System.Windows.Controls;
-using Aitex.Core.Account;
-using Aitex.Core.Common;
-using Aitex.Core.RT.ConfigCenter;
-using Aitex.Core.RT.DBCore;
-using Aitex.Core.RT.DataCenter;
-using Aitex.Core.RT.DataCollection;
-using Aitex.Core.RT.Device;
-using Aitex.Core.RT.Device.Unit;
-using Aitex.Core.RT.Event;
-using Aitex.Core.RT.Fsm;
-using Aitex.Core.RT.IOCore;
 using Aitex.Core.RT.Log;
-using Aitex.Core.RT.OperationCenter;
-using Aitex.Core.RT.Routine;
-using Aitex.Core.RT.SCCore;
-using Aitex.Core.UI.MVVM;
 using Aitex.Core.Util;
-using Aitex.Core.WCF;
-using Aitex.Common.Util;
-using Aitex.Sorter.Common;
-using Aitex.Sorter.RT.Module;
-using MECF.Framework.Common.CommonData;
-using MECF.Framework.Common.Communications;
-using MECF.Framework.Common.Equipment;
-using MECF.Framework.Common.IOCore;
-using MECF.Framework.Common.Robots;
-using MECF.Framework.Common.SCCore;
-using MECF.Framework.Common.SubstrateTrackings;
-using MECF.Framework.RT.Core.Applications;
-using MECF.Framework.RT.Core.Backend;
-using MECF.Framework.RT.Core.IoProviders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.BufferStations;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.CarrierIDReaderBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronRFID;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.FFUs.AAF;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.OcrReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
-using Automation.BDaq;
 
 namespace Aitex.Core.RT.OperationCenter
 {
     public static class OP
     {
-        public static bool DoOperation(string operation, params object[] args) { throw new NotImplementedException(); }
-        public static void Subscribe(string operation, Func<string, object[], bool> handler) { throw new NotImplementedException(); }
+        private static readonly Dictionary<string, Func<string, object[], bool>> _operations = new Dictionary<string, Func<string, object[], bool>>();
+
+        public static bool DoOperation(string operation, params object[] args)
+        {
+            Func<string, object[], bool> handler;
+            lock (_operations)
+            {
+                if (!_operations.TryGetValue(operation, out handler))
+                {
+                    LOG.Write($"operation {operation} is not defined");
+                    return false;
+                }
+            }
+            return handler(operation, args);
+        }
+
+        public static void Subscribe(string operation, Func<string, object[], bool> handler)
+        {
+            lock (_operations)
+                _operations[operation] = handler;
+        }
     }
 
     public class OperationManager : Singleton<OperationManager>
     {
-        public void Initialize() { throw new NotImplementedException(); }
+        public void Initialize() { }
     }
 
     public static class OperationName

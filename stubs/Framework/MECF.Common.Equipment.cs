@@ -53,14 +53,51 @@ namespace MECF.Framework.Common.Equipment
 {
     public static class ModuleHelper
     {
-        public static ModuleName Converter(this string module) { throw new NotImplementedException(); }
-        public static bool IsAligner(this ModuleName m) { throw new NotImplementedException(); }
-        public static bool IsBuffer(this ModuleName m) { throw new NotImplementedException(); }
-        public static bool IsCoolingBuffer(this ModuleName m) { throw new NotImplementedException(); }
-        public static bool IsLoadLock(this ModuleName m) { throw new NotImplementedException(); }
-        public static bool IsLoadPort(this ModuleName m) { throw new NotImplementedException(); }
-        public static bool IsRobot(this ModuleName m) { throw new NotImplementedException(); }
+        public static ModuleName Converter(this string module) { return (ModuleName)Enum.Parse(typeof(ModuleName), module); }
+
+        public static bool IsAligner(this ModuleName m)
+        {
+            return m == ModuleName.Aligner || m == ModuleName.Aligner1 || m == ModuleName.Aligner2 || m == ModuleName.CenterAligner
+                || m == ModuleName.PreAlign || m == ModuleName.preAligner || m == ModuleName.PreAligner1 || m == ModuleName.PreAligner2;
+        }
+
+        public static bool IsBuffer(this ModuleName m)
+        {
+            string name = m.ToString();
+            return name.StartsWith("Buffer") || name.StartsWith("VacuumBuffer") || name.StartsWith("LaserMarkBuffer");
+        }
+
+        public static bool IsCoolingBuffer(this ModuleName m) { return m.ToString().StartsWith("CoolingBuffer"); }
+
+        public static bool IsLoadLock(this ModuleName m)
+        {
+            string name = m.ToString();
+            return name.StartsWith("LoadLock") || (name.StartsWith("LL") && name.Length == 3);
+        }
+
+        public static bool IsLoadPort(this ModuleName m) { return m.ToString().StartsWith("LP") || m.ToString().StartsWith("LoadPort"); }
+
+        public static bool IsRobot(this ModuleName m) { return m == ModuleName.Robot || m == ModuleName.RobotEx || m == ModuleName.RobotBack || m == ModuleName.RB1; }
+
+        /// <summary>
+        /// One module under two names is one module: LoadPortN and LPN stand for the same port. The
+        /// stand-in's registries key modules by this canonical name (LPN).
+        /// </summary>
+        internal static string Canonical(string name)
+        {
+            if (name != null && name.StartsWith("LoadPort") && int.TryParse(name.Substring(8), out int n))
+                return "LP" + n;
+            return name;
+        }
+
+        internal static ModuleName Canonical(ModuleName m)
+        {
+            return (ModuleName)Enum.Parse(typeof(ModuleName), Canonical(m.ToString()));
+        }
     }
 
-    public enum ModuleName { Aligner, Aligner1, Aligner2, Buffer, BufferA, BufferB, BufferChamber1, BufferChamber2, CenterAligner, CoolingBuffer, CoolingBuffer1, CoolingBuffer2, EFEM, FM, FrontOpenJaw, LaserMarkBuffer1, LaserMarkBuffer2, LaserMarkBuffer3, LL1, LLA, LLB, LLC, LLD, LLE, LLF, LLG, LLH, LoadLock, LoadLock1, LoadLock2, LoadLockChamberA, LoadLockChamberB, LoadPort, LoadPort1, LoadPort10, LoadPort2, LoadPort3, LoadPort4, LoadPort5, LoadPort6, LoadPort7, LoadPort8, LoadPort9, LP1, LP10, LP2, LP3, LP4, LP5, LP6, LP7, LP8, LP9, PM1, PM2, PM3, PM5, PMA, PMB, PreAlign, preAligner, PreAligner1, PreAligner2, RB1, Robot, RobotBack, RobotEx, RouteEngine, SignalTower, System, Undefine, VacuumBuffer, VacuumBuffer1, VacuumBuffer10, VacuumBuffer2, VacuumBuffer3, VacuumBuffer4, VacuumBuffer7, VacuumBuffer8, VacuumBuffer9 }
+    public enum ModuleName
+    {
+        Aligner1 = 18, Aligner2 = 19, System = 0, Robot = 1, Aligner = 2, Buffer = 3, BufferA = 4, BufferB = 5, BufferChamber1 = 6, BufferChamber2 = 7, CenterAligner = 8, CoolingBuffer = 9, CoolingBuffer1 = 10, CoolingBuffer2 = 11, EFEM = 12, FM = 13, FrontOpenJaw = 14, LaserMarkBuffer1 = 15, LaserMarkBuffer2 = 16, LaserMarkBuffer3 = 17, LL1 = 20, LLA = 21, LLB = 22, LLC = 23, LLD = 24, LLE = 25, LLF = 26, LLG = 27, LLH = 28, LoadLock = 29, LoadLock1 = 30, LoadLock2 = 31, LoadLockChamberA = 32, LoadLockChamberB = 33, LoadPort = 34, LoadPort1 = 35, LoadPort10 = 36, LoadPort2 = 37, LoadPort3 = 38, LoadPort4 = 39, LoadPort5 = 40, LoadPort6 = 41, LoadPort7 = 42, LoadPort8 = 43, LoadPort9 = 44, LP1 = 45, LP10 = 46, LP2 = 47, LP3 = 48, LP4 = 49, LP5 = 50, LP6 = 51, LP7 = 52, LP8 = 53, LP9 = 54, PM1 = 55, PM2 = 56, PM3 = 57, PM5 = 58, PMA = 59, PMB = 60, PreAlign = 61, preAligner = 62, PreAligner1 = 63, PreAligner2 = 64, RB1 = 65, RobotBack = 66, RobotEx = 67, RouteEngine = 68, SignalTower = 69, Undefine = 70, VacuumBuffer = 71, VacuumBuffer1 = 72, VacuumBuffer10 = 73, VacuumBuffer2 = 74, VacuumBuffer3 = 75, VacuumBuffer4 = 76, VacuumBuffer7 = 77, VacuumBuffer8 = 78, VacuumBuffer9 = 79, Buffer1 = 80, Buffer2 = 81, Buffer3 = 82, Buffer4 = 83, Buffer5 = 84, LL2 = 85, LL3 = 86, LL4 = 87, LL5 = 88, LL6 = 89, LL7 = 90, LL8 = 91
+    }
 }

@@ -1,94 +1,229 @@
-// Stand-in for the external equipment framework (MECF.Framework.Common.SubstrateTrackings): the members the EFEM RT code calls.
+// Stand-in for the external equipment framework (MECF.Framework.Common.SubstrateTrackings): the wafer
+// records of every module slot, and the wafers registered to carriers.
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
-using System.Xml;
-using System.Windows.Controls;
-using Aitex.Core.Account;
+using System.Linq;
 using Aitex.Core.Common;
-using Aitex.Core.RT.ConfigCenter;
-using Aitex.Core.RT.DBCore;
-using Aitex.Core.RT.DataCenter;
-using Aitex.Core.RT.DataCollection;
-using Aitex.Core.RT.Device;
-using Aitex.Core.RT.Device.Unit;
 using Aitex.Core.RT.Event;
-using Aitex.Core.RT.Fsm;
-using Aitex.Core.RT.IOCore;
 using Aitex.Core.RT.Log;
-using Aitex.Core.RT.OperationCenter;
-using Aitex.Core.RT.Routine;
-using Aitex.Core.RT.SCCore;
-using Aitex.Core.UI.MVVM;
 using Aitex.Core.Util;
-using Aitex.Core.WCF;
-using Aitex.Common.Util;
-using Aitex.Sorter.Common;
-using Aitex.Sorter.RT.Module;
-using MECF.Framework.Common.CommonData;
-using MECF.Framework.Common.Communications;
 using MECF.Framework.Common.Equipment;
-using MECF.Framework.Common.IOCore;
-using MECF.Framework.Common.Robots;
-using MECF.Framework.Common.SCCore;
-using MECF.Framework.Common.SubstrateTrackings;
-using MECF.Framework.RT.Core.Applications;
-using MECF.Framework.RT.Core.Backend;
-using MECF.Framework.RT.Core.IoProviders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.BufferStations;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.CarrierIDReaderBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronRFID;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.FFUs.AAF;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.OcrReaders;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots;
-using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase;
-using Automation.BDaq;
 
 namespace MECF.Framework.Common.SubstrateTrackings
 {
     public class CarrierManager : Singleton<CarrierManager>
     {
-        public void RegisterCarrierWafer(string carrierName, int slot, WaferInfo wafer) { throw new NotImplementedException(); }
-        public void UnregisterCarrierWafer(string carrierName, int slot) { throw new NotImplementedException(); }
+        private readonly Dictionary<string, Dictionary<int, WaferInfo>> _carriers = new Dictionary<string, Dictionary<int, WaferInfo>>();
+
+        public void RegisterCarrierWafer(string carrierName, int slot, WaferInfo wafer)
+        {
+            lock (_carriers)
+            {
+                if (!_carriers.ContainsKey(carrierName))
+                    _carriers[carrierName] = new Dictionary<int, WaferInfo>();
+                _carriers[carrierName][slot] = wafer;
+            }
+        }
+
+        public void UnregisterCarrierWafer(string carrierName, int slot)
+        {
+            lock (_carriers)
+            {
+                if (_carriers.TryGetValue(carrierName, out var slots))
+                    slots.Remove(slot);
+            }
+        }
     }
 
     public enum EnumE90Status { NeedProcess, Processed }
 
     public enum EnumWaferProcessStatus { DIFFERENT_CRID, INPROCESS, NotProcess, Processed, Start }
 
-    public enum SubstrateType {  }
+    public enum SubstrateType { Wafer }
 
     public class WaferManager : Singleton<WaferManager>
     {
-        public bool CheckHasWafer(ModuleName module, int slot) { throw new NotImplementedException(); }
-        public bool CheckNoWafer(ModuleName module, int slot) { throw new NotImplementedException(); }
-        public bool CheckNoWafer(string module, int slot) { throw new NotImplementedException(); }
-        public bool CheckWafer(ModuleName module, int slot, WaferStatus status) { throw new NotImplementedException(); }
-        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status, WaferSize size) { throw new NotImplementedException(); }
-        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status, WaferType type, string waferId) { throw new NotImplementedException(); }
-        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status, WaferType type) { throw new NotImplementedException(); }
-        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status) { throw new NotImplementedException(); }
-        public void DeleteWafer(ModuleName module, int slotFrom, int count = 1) { throw new NotImplementedException(); }
-        public WaferInfo GetWafer(ModuleName module, int slot) { throw new NotImplementedException(); }
-        public WaferInfo[] GetWafer(string waferId) { throw new NotImplementedException(); }
-        public string GetWaferID(ModuleName module, int slot) { throw new NotImplementedException(); }
-        public WaferInfo[] GetWafers(ModuleName module) { throw new NotImplementedException(); }
-        public WaferSize GetWaferSize(ModuleName module, int slot) { throw new NotImplementedException(); }
-        public WaferSize GetWaferSize(ModuleName module) { throw new NotImplementedException(); }
-        public void Initialize() { throw new NotImplementedException(); }
-        public bool IsWaferSlotLocationValid(ModuleName module, int slot) { throw new NotImplementedException(); }
-        public void SubscribeLocation(ModuleName module, int slotCount) { throw new NotImplementedException(); }
-        public void SubscribeLocation(string module, int slotCount) { throw new NotImplementedException(); }
-        public void UpdateWaferLaser(ModuleName module, int slot, string laserMarker) { throw new NotImplementedException(); }
-        public void UpdateWaferNotch(ModuleName module, int slot, double notch) { throw new NotImplementedException(); }
-        public void UpdateWaferProcessStatus(ModuleName module, int slot, EnumWaferProcessStatus status) { throw new NotImplementedException(); }
-        public void UpdateWaferProcessStatus(ModuleName module, int slot, ProcessStatus status) { throw new NotImplementedException(); }
-        public void UpdateWaferSize(ModuleName module, int slot, WaferSize size) { throw new NotImplementedException(); }
-        public void UpdateWaferT7Code(ModuleName module, int slot, string t7Code) { throw new NotImplementedException(); }
+        private readonly Dictionary<ModuleName, WaferInfo[]> _locations = new Dictionary<ModuleName, WaferInfo[]>();
+        private int _nextId;
+
+        public void Initialize()
+        {
+            SubscribeLocation(ModuleName.Robot, 2);
+        }
+
+        public void SubscribeLocation(ModuleName module, int slotCount)
+        {
+            lock (_locations)
+            {
+                ModuleName key = ModuleHelper.Canonical(module);
+                if (_locations.TryGetValue(key, out WaferInfo[] old) && old.Length == slotCount)
+                    return;
+                var slots = new WaferInfo[slotCount];
+                for (int i = 0; i < slotCount; i++)
+                    slots[i] = old != null && i < old.Length ? old[i] : Empty(key, i);
+                _locations[key] = slots;
+            }
+        }
+
+        public void SubscribeLocation(string module, int slotCount) { SubscribeLocation(module.Converter(), slotCount); }
+
+        public bool IsWaferSlotLocationValid(ModuleName module, int slot) { return Slots(module, slot) != null; }
+
+        public bool CheckHasWafer(ModuleName module, int slot) { return Slots(module, slot)?[slot].IsEmpty == false; }
+
+        public bool CheckNoWafer(ModuleName module, int slot) { return Slots(module, slot)?[slot].IsEmpty == true; }
+
+        public bool CheckNoWafer(string module, int slot) { return CheckNoWafer(module.Converter(), slot); }
+
+        public bool CheckWafer(ModuleName module, int slot, WaferStatus status) { return Slots(module, slot)?[slot].Status == status; }
+
+        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status, WaferSize size)
+        {
+            WaferInfo wafer = CreateWafer(module, slot, status);
+            if (wafer != null)
+                wafer.Size = size;
+            return wafer;
+        }
+
+        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status, WaferType type, string waferId)
+        {
+            WaferInfo wafer = CreateWafer(module, slot, status, type);
+            if (wafer != null)
+                wafer.WaferID = waferId;
+            return wafer;
+        }
+
+        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status, WaferType type)
+        {
+            WaferInfo wafer = CreateWafer(module, slot, status);
+            if (wafer != null)
+                wafer.Type = type;
+            return wafer;
+        }
+
+        public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status)
+        {
+            lock (_locations)
+            {
+                WaferInfo[] slots = Slots(module, slot);
+                if (slots == null)
+                {
+                    LOG.Write($"create wafer: {module} slot {slot + 1} is not a wafer location");
+                    return null;
+                }
+                ModuleName key = ModuleHelper.Canonical(module);
+                var wafer = new WaferInfo
+                {
+                    Station = (int)key,
+                    Slot = slot,
+                    OriginStation = (int)key,
+                    OriginSlot = slot,
+                    Status = status,
+                    WaferID = $"{key}.{slot + 1:D2}.{++_nextId}",
+                };
+                slots[slot] = wafer;
+                return wafer;
+            }
+        }
+
+        public void DeleteWafer(ModuleName module, int slotFrom, int count = 1)
+        {
+            lock (_locations)
+            {
+                for (int slot = slotFrom; slot < slotFrom + count; slot++)
+                {
+                    WaferInfo[] slots = Slots(module, slot);
+                    if (slots != null)
+                        slots[slot] = Empty(ModuleHelper.Canonical(module), slot);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Moves a wafer record from one slot to another, as the robot does when it picks or places,
+        /// and reports its arrival (WAFER_ARRIVE_POSITION).
+        /// </summary>
+        internal bool WaferMoved(ModuleName from, int fromSlot, ModuleName to, int toSlot)
+        {
+            WaferInfo wafer;
+            lock (_locations)
+            {
+                WaferInfo[] source = Slots(from, fromSlot);
+                WaferInfo[] target = Slots(to, toSlot);
+                if (source == null || target == null || source[fromSlot].IsEmpty || !target[toSlot].IsEmpty)
+                    return false;
+                wafer = source[fromSlot];
+                source[fromSlot] = Empty(ModuleHelper.Canonical(from), fromSlot);
+                wafer.Station = (int)ModuleHelper.Canonical(to);
+                wafer.Slot = toSlot;
+                target[toSlot] = wafer;
+            }
+            Singleton<EventManager>.Instance.Post(new EventItem
+            {
+                Source = to.ToString(),
+                EventEnum = "WAFER_ARRIVE_POSITION",
+                Level = EventLevel.Information,
+                Description = $"wafer {wafer.WaferID} arrived at {to} slot {toSlot + 1}",
+                DVID = new Dictionary<string, string> { { "ARRIVE_POS_NAME", to.ToString() }, { "ARRIVE_SLOT", (toSlot + 1).ToString() } },
+            });
+            return true;
+        }
+
+        public WaferInfo GetWafer(ModuleName module, int slot)
+        {
+            lock (_locations)
+                return Slots(module, slot)?[slot] ?? Empty(module, slot);
+        }
+
+        public WaferInfo[] GetWafer(string waferId)
+        {
+            lock (_locations)
+                return _locations.Values.SelectMany(x => x).Where(x => !x.IsEmpty && x.WaferID == waferId).ToArray();
+        }
+
+        public string GetWaferID(ModuleName module, int slot) { return GetWafer(module, slot).WaferID ?? string.Empty; }
+
+        public WaferInfo[] GetWafers(ModuleName module)
+        {
+            lock (_locations)
+                return _locations.TryGetValue(ModuleHelper.Canonical(module), out WaferInfo[] slots) ? (WaferInfo[])slots.Clone() : new WaferInfo[0];
+        }
+
+        public WaferSize GetWaferSize(ModuleName module, int slot) { return GetWafer(module, slot).Size; }
+
+        public WaferSize GetWaferSize(ModuleName module) { return GetWafer(module, 0).Size; }
+
+        public void UpdateWaferLaser(ModuleName module, int slot, string laserMarker) { Update(module, slot, x => x.LaserMarker = laserMarker); }
+
+        public void UpdateWaferNotch(ModuleName module, int slot, double notch) { Update(module, slot, x => x.Notch = notch); }
+
+        public void UpdateWaferProcessStatus(ModuleName module, int slot, EnumWaferProcessStatus status) { Update(module, slot, x => x.ProcessState = status.ToString()); }
+
+        public void UpdateWaferProcessStatus(ModuleName module, int slot, ProcessStatus status) { Update(module, slot, x => x.ProcessState = status.ToString()); }
+
+        public void UpdateWaferSize(ModuleName module, int slot, WaferSize size) { Update(module, slot, x => x.Size = size); }
+
+        public void UpdateWaferT7Code(ModuleName module, int slot, string t7Code) { Update(module, slot, x => x.T7Code = t7Code); }
+
+        private void Update(ModuleName module, int slot, Action<WaferInfo> update)
+        {
+            lock (_locations)
+            {
+                WaferInfo wafer = Slots(module, slot)?[slot];
+                if (wafer != null && !wafer.IsEmpty)
+                    update(wafer);
+            }
+        }
+
+        private WaferInfo[] Slots(ModuleName module, int slot)
+        {
+            lock (_locations)
+                return _locations.TryGetValue(ModuleHelper.Canonical(module), out WaferInfo[] slots) && slot >= 0 && slot < slots.Length ? slots : null;
+        }
+
+        private static WaferInfo Empty(ModuleName module, int slot)
+        {
+            return new WaferInfo { Station = (int)module, Slot = slot, Status = WaferStatus.Empty };
+        }
     }
 }
