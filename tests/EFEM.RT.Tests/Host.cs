@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace EFEM.RT.Tests
+{
+    /// <summary>
+    /// The runtime, started once as the headless start runs it, and a host connected to it over TCP
+    /// that has done the READY/COMM handshake.
+    /// </summary>
+    public sealed class Runtime : IDisposable
+    {
+        private static readonly object _locker = new object();
+        private static bool _started;
+
+        public Runtime()
+        {
+            lock (_locker)
+            {
+                if (_started)
+                    return;
+                RtHost.Program.Start();
+                _started = true;
+            }
+        }
+
+        public void Dispose() { }
+    }
+
+    [CollectionDefinition("Runtime")]
+    public class RuntimeCollection : ICollectionFixture<Runtime> { }
+
+    /// <summary>A host connection: frames end with ";\r" both ways.</summary>
+    public sealed class HostClient : IDisposable
+    {
+        private readonly TcpClient _client;
+        private readonly NetworkStream _stream;
+        private readonly StringBuilder _pending = new StringBuilder();
+
+        public HostClient(int port = 13000)
+        {
+            _client = new TcpClient("127.0.0.1", port);
+            _stream = _client.GetStream();
+        }
+
+        public void Send(string message)
+        {
+            byte[] data = Encoding.ASCII.GetBytes(message + ";\r");
+            _stream.Write(data, 0, data.Length);
+        }
+
+        /// <summary>The next frame, or null after the timeout.</summary>
+        public string Read(int timeoutMs = 10000)
+        {
+            var deadline = DateTime.Now.AddMilliseconds(timeoutMs);
+            var buffer = new byte[4096];
+            while (true)
+            {
+                string text = _pending.ToString();
+                int index = text.IndexOf(";\r", StringComparison.Ordinal);
+                if (index >= 0)
+                {
+                    _pending.Remove(0, index + 2);
+                    return text.Substring(0, index);
+                }
+                int left = (int)(deadline - DateTime.Now).TotalMilliseconds;
+                if (left <= 0)
+                    return null;
+                _client.ReceiveTimeout = left;
+                try
+                {
+                    int count = _stream.Read(buffer, 0, buffer.Length);
+                    if (count == 0)
+                        return null;
+                    _pending.Append(Encoding.ASCII.GetString(buffer, 0, count));
+                }
+                catch (IOException)
+                {
+                    return null;
+                }
+            }
+        }
+
+        /// <summary>Reads frames until one starts with the prefix; the frames skipped are kept in Seen.</summary>
+        public string ReadUntil(string prefix, int timeoutMs = 20000)
+        {
+            var deadline = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (DateTime.Now < deadline)
+            {
+                string frame = Read((int)Math.Max(1, (deadline - DateTime.Now).TotalMilliseconds));
+                if (frame == null)
+                    return null;
+                Seen.Add(frame);
+                if (frame.StartsWith(prefix, StringComparison.Ordinal))
+                    return frame;
+            }
+            return null;
+        }
+
+        public List<string> Seen { get; } = new List<string>();
+
+        /// <summary>Answers the first INF:READY/COMM.</summary>
+        public HostClient Handshake()
+        {
+            Assert.Equal("INF:READY/COMM", ReadUntil("INF:READY/COMM"));
+            Send("ACK:READY/COMM");
+            Thread.Sleep(200);
+            return this;
+        }
+
+        /// <summary>Sends a command and returns its first answer (ACK, NAK or CAN).</summary>
+        public string Command(string message)
+        {
+            Send(message);
+            string body = message.Substring(4);
+            while (true)
+            {
+                string frame = Read();
+                if (frame == null)
+                    return null;
+                Seen.Add(frame);
+                if ((frame.StartsWith("ACK:") || frame.StartsWith("NAK:") || frame.StartsWith("CAN:")) && frame.Substring(4).StartsWith(body.Split('/')[0]))
+                    return frame;
+            }
+        }
+
+        public void Dispose() { _client.Close(); }
+    }
+}
