@@ -35,7 +35,10 @@ namespace Aitex.Core.RT.Event
         public static void PostMessage<T>(string module, T eventEnum, params object[] args) where T : struct
         {
             string name = eventEnum.ToString();
-            Singleton<EventManager>.Instance.Definitions.TryGetValue(name, out var definition);
+            var definitions = Singleton<EventManager>.Instance.Definitions;
+            if (!definitions.ContainsKey(name) && definitions.ContainsKey("#" + Convert.ToInt32(eventEnum)))
+                name = definitions["#" + Convert.ToInt32(eventEnum)].Item3;
+            definitions.TryGetValue(name, out var definition);
             string text = definition?.Item2 ?? name;
             try
             {
@@ -80,7 +83,8 @@ namespace Aitex.Core.RT.Event
 
     public class EventManager : Singleton<EventManager>
     {
-        internal readonly Dictionary<string, Tuple<EventLevel, string>> Definitions = new Dictionary<string, Tuple<EventLevel, string>>();
+        /// <summary>Each event by name, and by "#id".</summary>
+        internal readonly Dictionary<string, Tuple<EventLevel, string, string>> Definitions = new Dictionary<string, Tuple<EventLevel, string, string>>();
 
         public event Action<EventItem> FireEvent;
         public event Action<EventItem> OnAlarmEvent;
@@ -93,7 +97,9 @@ namespace Aitex.Core.RT.Event
             foreach (XmlElement element in doc.DocumentElement.GetElementsByTagName("Event"))
             {
                 Enum.TryParse(element.GetAttribute("level"), out EventLevel level);
-                Definitions[element.GetAttribute("name")] = Tuple.Create(level, element.GetAttribute("description"));
+                var definition = Tuple.Create(level, element.GetAttribute("description"), element.GetAttribute("name"));
+                Definitions[definition.Item3] = definition;
+                Definitions["#" + element.GetAttribute("id")] = definition;
             }
         }
 
