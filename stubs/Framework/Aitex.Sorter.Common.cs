@@ -51,7 +51,8 @@ using Automation.BDaq;
 
 namespace Aitex.Sorter.Common
 {
-    public enum DeviceState { Error, Idle }
+    /// <summary>State a device reports: Idle when it can take a command, Busy while it runs one, Error until reset.</summary>
+    public enum DeviceState { Idle, Busy, Error }
 
     public enum FoupClampState { Clamp, Close, Interpose, Null, Open, Unlocked }
 
@@ -59,7 +60,29 @@ namespace Aitex.Sorter.Common
 
     public enum FoupDoorState { Close, FoupDoorOpen, Interpose, Open }
 
-    public enum Hand { A, ARM1, ARM2, ArmA, ArmB, ArmBoth, B, Blade0, Blade1, BLADE1, Blade2, BLADE2, BladeDouble, Both, BOTH, HAND_DOWN, HAND_UP, HAND_UP_DOWN, Handle_1, Handle_2, Lower, SWAP, Upper }
+    /// <summary>
+    /// The robot's blades. The code names each blade in several vocabularies; the names of one blade
+    /// have one value, and that value is the blade's slot in the Robot module's wafer records
+    /// (slot 0: first blade, slot 1: second blade; both blades count from slot 0).
+    /// - Host arms (CheckImp.ParseMoveArm): ARM2 -> ArmA, ARM1 -> ArmB, ARM3 -> ArmBoth. GotoTask reads
+    ///   ARM1 at slot 1 and any other arm at slot 0, GET:STATE/TRACK lists slot 1 before slot 0, and a
+    ///   single-arm robot takes only ArmA: ArmA is the first blade, ArmB the second.
+    /// - Blade1/Blade2 (CommonRoutine, SwapRoutine, DualArmMoveManager, PlaceTask, PickExtendRoutine):
+    ///   "robot slot 0 is Blade1 and slot 1 is Blade2"; BLADE1/BLADE2 (InitRoutine) likewise.
+    /// - Upper/Lower (PickTask: upper = slot 0, lower = slot 1), HAND_UP/HAND_DOWN (PickRoutineInter:
+    ///   up = slot 0, down = slot (int)blade), Handle_1/Handle_2 (PlaceExtendRoutine, slot (int)blade),
+    ///   A/B (StaticTransfer: "slot 0 means blade A").
+    /// - Blade0 (PickRoutine, PlaceRoutine): those routines test Blade0 first, then Blade1, and take
+    ///   the robot slot as (int)blade, so Blade0 must be the blade that is not Blade1: the second blade.
+    /// - Both hands: Both, BOTH, ArmBoth, BladeDouble, HAND_UP_DOWN. SWAP is its own value.
+    /// </summary>
+    public enum Hand
+    {
+        Blade1 = 0, BLADE1 = 0, ArmA = 0, ARM2 = 0, A = 0, Upper = 0, HAND_UP = 0, Handle_1 = 0,
+        Blade2 = 1, BLADE2 = 1, ArmB = 1, ARM1 = 1, B = 1, Lower = 1, HAND_DOWN = 1, Handle_2 = 1, Blade0 = 1,
+        Both = 2, BOTH = 2, ArmBoth = 2, BladeDouble = 2, HAND_UP_DOWN = 2,
+        SWAP = 3,
+    }
 
     public enum IndicatorState { Blink, Off, On, UNDOCK }
 

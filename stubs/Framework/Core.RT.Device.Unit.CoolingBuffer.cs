@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 using System.Xml;
 using System.Windows.Controls;
 using Aitex.Core.Account;
@@ -51,18 +52,94 @@ using Automation.BDaq;
 
 namespace Aitex.Core.RT.Device.Unit
 {
+    /// <summary>
+    /// A cooling buffer or IO aligner: a wafer station whose lift pins move up (the robot can reach
+    /// the wafer) or down, to a height set by the wafer size. Built from DeviceModel.xml
+    /// (&lt;IoCoolingBuffer id="CoolingBuffer1" display="Cooling buffer 1"/&gt;). Each move takes a
+    /// short time and ends in Monitor; the pins start down.
+    /// </summary>
     public class IoCoolingBuffer : BaseDevice
     {
-        public bool Busy { get; }
-        public bool CheckMovedDown() { throw new NotImplementedException(); }
-        public bool CheckMovedUp() { throw new NotImplementedException(); }
-        public bool CheckPinDown() { throw new NotImplementedException(); }
-        public bool CheckPinUp() { throw new NotImplementedException(); }
-        public bool Error { get; }
-        public bool GotoPosition(int offsetY, int offsetZ, Hand blade, List<PathStep> path, out string reason) { throw new NotImplementedException(); }
-        public bool Home(out string reason) { throw new NotImplementedException(); }
-        public ModuleName ModuleName { get; }
-        public bool Move(WaferSize size, bool isUp, out string reason) { throw new NotImplementedException(); }
-        public bool Moving { get; }
+        private const int MoveTime = 500;
+
+        private readonly TimedCommand _command = new TimedCommand();
+        private bool _pinUp;
+        private bool _moving;
+        private WaferSize _size = WaferSize.Unknown;
+
+        public IoCoolingBuffer(string module, XmlElement node, string ioModule = "")
+            : base(module, node.GetAttribute("id"), node.GetAttribute("display"), node.GetAttribute("id"))
+        {
+        }
+
+        public bool Busy => _command.Running;
+        public bool Moving => _moving;
+        public bool Error { get; private set; }
+        public ModuleName ModuleName => Name.Converter();
+
+        public bool CheckPinUp() => !_moving && _pinUp;
+        public bool CheckPinDown() => !_moving && !_pinUp;
+        public bool CheckMovedUp() => !Busy && CheckPinUp();
+        public bool CheckMovedDown() => !Busy && CheckPinDown();
+
+        public override bool Initialize()
+        {
+            DATA.Subscribe($"{Name}.IsPinUp", () => CheckPinUp());
+            DATA.Subscribe($"{Name}.Busy", () => Busy);
+            DATA.Subscribe($"{Name}.WaferSize", () => _size);
+            return true;
+        }
+
+        public override void Monitor()
+        {
+            _command.Poll();
+        }
+
+        /// <summary>Raises (isUp) or lowers the pins to the height for the given wafer size.</summary>
+        public bool Move(WaferSize size, bool isUp, out string reason)
+        {
+            if (Error)
+            {
+                reason = $"{Name} is in error";
+                return false;
+            }
+            return MovePins($"move {(isUp ? "up" : "down")} for {size}", size, isUp, out reason);
+        }
+
+        /// <summary>Lowers the pins; clears an error.</summary>
+        public bool Home(out string reason)
+        {
+            Error = false;
+            return MovePins("home", _size, false, out reason);
+        }
+
+        /// <summary>Takes the position the robot's path needs at this station (the pins stay as they are).</summary>
+        public bool GotoPosition(int offsetY, int offsetZ, Hand blade, List<PathStep> path, out string reason)
+        {
+            string steps = string.Join(" > ", path.Select(p => p.Step));
+            return _command.Start($"goto for {blade} via {steps} offset ({offsetY},{offsetZ})", MoveTime, null, out reason);
+        }
+
+        public override void Reset()
+        {
+            Error = false;
+        }
+
+        private bool MovePins(string name, WaferSize size, bool up, out string reason)
+        {
+            if (!_command.Start(name, MoveTime, () =>
+            {
+                _pinUp = up;
+                _size = size;
+                _moving = false;
+            }, out reason))
+            {
+                reason = $"{Name} {reason}";
+                return false;
+            }
+            _moving = true;
+            LOG.Write($"{Name} {name}");
+            return true;
+        }
     }
 }

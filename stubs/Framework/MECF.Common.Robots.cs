@@ -51,8 +51,14 @@ using Automation.BDaq;
 
 namespace MECF.Framework.Common.Robots
 {
+    /// <summary>One station on a robot path (see RobotBaseDevice.GetPath).</summary>
     public class PathStep
     {
-        public PathStep(object step) { }
+        public PathStep(object step)
+        {
+            Step = step;
+        }
+
+        public object Step { get; }
     }
 }
