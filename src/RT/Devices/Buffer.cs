@@ -30,7 +30,7 @@ namespace EFEM.RT.Devices
         /// One character per configured slot, with 0 for empty and 1 for anything else. Example:
         /// slot count 3 with only slot 2 occupied gives "010".
         /// </summary>
-        public string SlotMap
+        public override string SlotMap
         {
             get
             {
@@ -62,7 +62,7 @@ namespace EFEM.RT.Devices
         /// <summary>
         /// 是否需要映射
         /// </summary>
-        public bool IsNeedMap
+        public override bool IsNeedMap
         {
             get
             {
@@ -82,7 +82,7 @@ namespace EFEM.RT.Devices
             }
         }
 
-        public int ValidSlotsNumber
+        public override int ValidSlotsNumber
         {
             get
             {
@@ -107,7 +107,7 @@ namespace EFEM.RT.Devices
             }
         }
 
-        public Aitex.Core.Common.WaferSize Size
+        public override Aitex.Core.Common.WaferSize Size
         {
             get
             {
