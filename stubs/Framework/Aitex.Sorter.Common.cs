@@ -54,11 +54,14 @@ namespace Aitex.Sorter.Common
     /// <summary>State a device reports: Idle when it can take a command, Busy while it runs one, Error until reset.</summary>
     public enum DeviceState { Idle, Busy, Error }
 
-    public enum FoupClampState { Clamp, Close, Interpose, Null, Open, Unlocked }
+    /// <summary>HirataLoadPort reports a clamped carrier as Close and a released one as Open; the tasks wait for Clamp and Unlocked.</summary>
+    public enum FoupClampState { Null, Clamp, Close = Clamp, Open, Unlocked = Open, Interpose }
 
-    public enum FoupDockState { Close, Dock, DOCK, Docked, Interpose, UnDock, UNDOCK, Undocked }
+    /// <summary>The load ports report Docked/Undocked; the tasks and routines test Dock/DOCK and UnDock/UNDOCK. Close (ClosePolicy) is a state of its own.</summary>
+    public enum FoupDockState { Undocked, UnDock = Undocked, UNDOCK = Undocked, Docked, Dock = Docked, DOCK = Docked, Close, Interpose }
 
-    public enum FoupDoorState { Close, FoupDoorOpen, Interpose, Open }
+    /// <summary>OpenStageJet reports its doorless stage as FoupDoorOpen; NoPosPolicy tests Open.</summary>
+    public enum FoupDoorState { Close, Open, FoupDoorOpen = Open, Interpose }
 
     /// <summary>
     /// The robot's blades. The code names each blade in several vocabularies; the names of one blade
@@ -107,7 +110,37 @@ namespace Aitex.Sorter.Common
         public string WaferID { get; set; }
     }
 
-    public enum MoveOption { Align, AlignerBeforePMA, AlignerBeforePMX, AlignerBeforeVacuumBuffer, AlignerOnly, Buffer, Center, LaserMarkBuffer1, LaserMarkBuffer2, LaserMarkBuffer3, LaserMarker, LaserMarker2, LowerForBlade1Only, LowerForBlade2Only, Lowspeedpieece, None, Normal, Notch, NotchAlgin, PassAligner, PMAForBlade1Only, PMAForBlade2Only, PMBForBlade1Only, PMBForBlade2Only, ReaderA, ReaderB, ReadLaser, ReadUVID, UpperForBlade1Only, UpperForBlade2Only, VacuumBuffer, VacuumBuffer1, VacuumBuffer10, VacuumBuffer2, VacuumBuffer3, VacuumBuffer4, VacuumBuffer7, VacuumBuffer8, VacuumBuffer9, WaferTurnOver }
+    /// <summary>
+    /// Transfer options, combined as flags: every test is (option &amp; X) == X, and TransferManager
+    /// ORs them into Move.option. None and Normal (TRANS) are no option. The producers and the
+    /// consumers name one option differently; those names are one flag: TransferManager writes
+    /// NotchAlgin, StaticTransfer tests Align, SingleArmMoveManager tests Notch; LaserMarker is what
+    /// AlignRoutine reads as ReadLaser, LaserMarker2 its ReadUVID (T7 code, "LaserMaker2 unmatch").
+    /// The pass-through stations and the blade/aligner route options are flags of their own; they
+    /// need more than 32 bits, hence long.
+    /// </summary>
+    [Flags]
+    public enum MoveOption : long
+    {
+        None = 0, Normal = 0,
+        Align = 1L << 0, Notch = 1L << 0, NotchAlgin = 1L << 0,
+        Center = 1L << 1,
+        Lowspeedpieece = 1L << 2,
+        PassAligner = 1L << 3,
+        LaserMarker = 1L << 4, ReadLaser = 1L << 4,
+        LaserMarker2 = 1L << 5, ReadUVID = 1L << 5,
+        ReaderA = 1L << 6,
+        ReaderB = 1L << 7,
+        WaferTurnOver = 1L << 8,
+        Buffer = 1L << 9,
+        VacuumBuffer = 1L << 10,
+        VacuumBuffer1 = 1L << 11, VacuumBuffer2 = 1L << 12, VacuumBuffer3 = 1L << 13, VacuumBuffer4 = 1L << 14,
+        VacuumBuffer7 = 1L << 15, VacuumBuffer8 = 1L << 16, VacuumBuffer9 = 1L << 17, VacuumBuffer10 = 1L << 18,
+        LaserMarkBuffer1 = 1L << 19, LaserMarkBuffer2 = 1L << 20, LaserMarkBuffer3 = 1L << 21,
+        AlignerBeforePMA = 1L << 22, AlignerBeforePMX = 1L << 23, AlignerBeforeVacuumBuffer = 1L << 24, AlignerOnly = 1L << 25,
+        UpperForBlade1Only = 1L << 26, UpperForBlade2Only = 1L << 27, LowerForBlade1Only = 1L << 28, LowerForBlade2Only = 1L << 29,
+        PMAForBlade1Only = 1L << 30, PMAForBlade2Only = 1L << 31, PMBForBlade1Only = 1L << 32, PMBForBlade2Only = 1L << 33,
+    }
 
     public enum MoveStep { Align, AlignerCompleted, MoveOver, Pick, PlaceAligner, PlaceDest, WaitAlignerCompleted }
 
@@ -132,7 +165,13 @@ namespace Aitex.Sorter.Common
         public string WaferID { get; set; }
     }
 
-    public enum MoveType { Exchange, Normal, Pick, Place, SingleMove, Transfer, TransferSwap }
+    /// <summary>
+    /// Kinds of RouteManager.InvokeMoveWafer requests. A single-wafer move (TRANS sends Normal)
+    /// carries 7 arguments, which checkMove accepts only as SingleMove, and StaticTransfer runs it
+    /// as its Pick case (pick at the source, place at the destination): Normal, SingleMove and Pick
+    /// are one kind. The others are two-wafer moves.
+    /// </summary>
+    public enum MoveType { Pick = 0, Normal = 0, SingleMove = 0, Place, Exchange, Transfer, TransferSwap }
 
     public class TransferInfo
     {
