@@ -454,18 +454,10 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase
             return null;
         }
 
-        /// <summary>The wafer record goes with the wafer: same status, size and identity at its new place.</summary>
+        /// <summary>The wafer record goes with the wafer.</summary>
         private void MoveWafer(ModuleName from, int fromSlot, ModuleName to, int toSlot)
         {
-            WaferManager wm = Singleton<WaferManager>.Instance;
-            WaferInfo wafer = wm.GetWafer(from, fromSlot);
-            WaferInfo moved = wm.CreateWafer(to, toSlot, wafer.Status);
-            foreach (var property in typeof(WaferInfo).GetProperties())
-            {
-                if (property.CanRead && property.CanWrite && property.Name != nameof(WaferInfo.Station) && property.Name != nameof(WaferInfo.Slot))
-                    property.SetValue(moved, property.GetValue(wafer));
-            }
-            wm.DeleteWafer(from, fromSlot);
+            Singleton<WaferManager>.Instance.WaferMoved(from, fromSlot, to, toSlot);
         }
 
         #endregion
