@@ -82,14 +82,6 @@ namespace Aitex.Core.RT.Device.Unit
         public bool CheckMovedUp() => !Busy && CheckPinUp();
         public bool CheckMovedDown() => !Busy && CheckPinDown();
 
-        public override bool Initialize()
-        {
-            DATA.Subscribe($"{Name}.IsPinUp", () => CheckPinUp());
-            DATA.Subscribe($"{Name}.Busy", () => Busy);
-            DATA.Subscribe($"{Name}.WaferSize", () => _size);
-            return true;
-        }
-
         public override void Monitor()
         {
             _command.Poll();

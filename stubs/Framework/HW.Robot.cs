@@ -85,13 +85,6 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot
 
         public DeviceState State => Error ? DeviceState.Error : (Busy ? DeviceState.Busy : DeviceState.Idle);
 
-        public override bool Initialize()
-        {
-            DATA.Subscribe($"{Name}.State", () => State);
-            DATA.Subscribe($"{Name}.Notch", () => Notch);
-            return true;
-        }
-
         public override void Monitor()
         {
             _command.Poll();

@@ -179,8 +179,6 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase
         public override bool Initialize()
         {
             DATA.Subscribe($"{Name}.RobotState", () => _isError ? DeviceState.Error : (IsReady() ? DeviceState.Idle : DeviceState.Busy));
-            DATA.Subscribe($"{Name}.IsBusy", () => IsBusy);
-            DATA.Subscribe($"{Name}.IsError", () => IsError);
             return true;
         }
 
