@@ -55,8 +55,8 @@ namespace Aitex.Core.RT.Device.Unit
     /// <summary>
     /// A cooling buffer or IO aligner: a wafer station whose lift pins move up (the robot can reach
     /// the wafer) or down, to a height set by the wafer size. Built from DeviceModel.xml
-    /// (&lt;IoCoolingBuffer id="CoolingBuffer1" display="Cooling buffer 1"/&gt;). Each move takes a
-    /// short time and ends in Monitor; the pins start down.
+    /// (&lt;IoCoolingBuffer id="CoolingBuffer1" display="Cooling buffer 1" doUp="DO_…" doDown="DO_…"/&gt;).
+    /// A move sets the up/down outputs and ends in Monitor after a short time; the pins start down.
     /// </summary>
     public class IoCoolingBuffer : BaseDevice
     {
@@ -66,10 +66,14 @@ namespace Aitex.Core.RT.Device.Unit
         private bool _pinUp;
         private bool _moving;
         private WaferSize _size = WaferSize.Unknown;
+        private readonly DOAccessor _doUp;
+        private readonly DOAccessor _doDown;
 
         public IoCoolingBuffer(string module, XmlElement node, string ioModule = "")
             : base(module, node.GetAttribute("id"), node.GetAttribute("display"), node.GetAttribute("id"))
         {
+            _doUp = ParseDoNode("doUp", node, ioModule);
+            _doDown = ParseDoNode("doDown", node, ioModule);
         }
 
         public bool Busy => _command.Running;
@@ -130,6 +134,10 @@ namespace Aitex.Core.RT.Device.Unit
                 return false;
             }
             _moving = true;
+            if (_doUp != null)
+                _doUp.Value = up;
+            if (_doDown != null)
+                _doDown.Value = !up;
             LOG.Write($"{Name} {name}");
             return true;
         }
