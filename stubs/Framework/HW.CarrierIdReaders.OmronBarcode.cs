@@ -51,7 +51,21 @@ using Automation.BDaq;
 
 namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode
 {
-    public class OmronBarcodeReader : BaseDevice
+    /// <summary>
+    /// Barcode reader declared in DeviceModel.xml; reading is the base reader's, a label can not
+    /// be written.
+    /// </summary>
+    public class OmronBarcodeReader : CIDReaderBaseDevice
     {
+        public OmronBarcodeReader(string module, XmlElement node, string ioModule)
+            : base(module, node, ioModule)
+        {
+        }
+
+        public override bool Write(string carrierId, out string reason)
+        {
+            reason = $"{Name} reads barcodes, it can not write {carrierId}";
+            return false;
+        }
     }
 }

@@ -51,9 +51,15 @@ using Automation.BDaq;
 
 namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronRFID
 {
-    public class OmronRfidReader : BaseDevice
+    /// <summary>
+    /// RFID reader declared in DeviceModel.xml (RFIDReaderA…); reads and writes are the base
+    /// reader's.
+    /// </summary>
+    public class OmronRfidReader : CIDReaderBaseDevice
     {
-        public bool Read(out string reason) { throw new NotImplementedException(); }
-        public bool Write(string carrierId, out string reason) { throw new NotImplementedException(); }
+        public OmronRfidReader(string module, XmlElement node, string ioModule)
+            : base(module, node, ioModule)
+        {
+        }
     }
 }

@@ -51,8 +51,54 @@ using Automation.BDaq;
 
 namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders
 {
+    /// <summary>
+    /// Barcode reader switched on by readCommand and off by stopCommand; a label that gives no
+    /// code is tried up to readAttempts times. A barcode label can not be written.
+    /// </summary>
     public class GeneralBarcodeReader : CIDReaderBaseDevice
     {
-        public GeneralBarcodeReader(string module, string name, string display, string readCommand, bool flag, LoadPortBaseDevice loadPort, string stopCommand, int n) : base(module, name, display, loadPort) { }
+        private readonly string _readCommand;
+        private readonly string _stopCommand;
+        private readonly int _readAttempts;
+        private int _attempt;
+
+        public GeneralBarcodeReader(string module, string name, string display, string readCommand, bool isAsciiMode, LoadPortBaseDevice loadPort, string stopCommand, int readAttempts)
+            : base(module, name, display, loadPort)
+        {
+            _readCommand = readCommand;
+            _stopCommand = stopCommand;
+            _readAttempts = readAttempts;
+        }
+
+        public override bool Read(out string reason)
+        {
+            if (!base.Read(out reason))
+                return false;
+            _attempt = 1;
+            LOG.Info($"[{Name}] trigger {_readCommand.Trim()}");
+            return true;
+        }
+
+        public override bool Write(string carrierId, out string reason)
+        {
+            reason = $"{Name} reads barcodes, it can not write {carrierId}";
+            LOG.Warning($"[{Name}] {reason}");
+            return false;
+        }
+
+        protected override bool NextAttempt()
+        {
+            if (_attempt >= _readAttempts)
+                return false;
+            _attempt++;
+            LOG.Info($"[{Name}] no code, trigger {_readCommand.Trim()} again ({_attempt}/{_readAttempts})");
+            RestartAttempt();
+            return true;
+        }
+
+        protected override void OnReadDone(string carrierId)
+        {
+            LOG.Info($"[{Name}] trigger off {_stopCommand.Trim()}");
+        }
     }
 }
