@@ -53,9 +53,9 @@ namespace Aitex.Core.RT.Device.Unit
 {
     /// <summary>
     /// Passive side of the E84 hand-off of one load port, built from DeviceModel.xml. The AMHS
-    /// inputs come from the DI points named by the attributes diValid, diCs0, diCs1, diTrReq,
+    /// inputs come from the DI points named by the attributes diValid, diCS0, diCS1, diTrReq,
     /// diBusy, diCompt, diCont; the outputs are the DO points doLoadReq, doUnloadReq, doReady,
-    /// doHoAvbl, doEs. An output without a DO point is kept in the device.
+    /// doHOAvbl, doES. An output without a DO point is kept in the device.
     /// </summary>
     public class E84Passiver : BaseDevice
     {
@@ -76,13 +76,9 @@ namespace Aitex.Core.RT.Device.Unit
         public E84Passiver(string module, XmlElement node, string ioModule)
             : base(module, node.GetAttribute("id"), node.GetAttribute("display"), node.GetAttribute("id"))
         {
-            Module = module;
-            Name = node.GetAttribute("id");
-            Display = node.GetAttribute("display");
-            DeviceID = Name;
             _diValid = ParseDiNode("diValid", node, ioModule);
-            _diCs0 = ParseDiNode("diCs0", node, ioModule);
-            _diCs1 = ParseDiNode("diCs1", node, ioModule);
+            _diCs0 = ParseDiNode("diCS0", node, ioModule);
+            _diCs1 = ParseDiNode("diCS1", node, ioModule);
             _diTrReq = ParseDiNode("diTrReq", node, ioModule);
             _diBusy = ParseDiNode("diBusy", node, ioModule);
             _diCompt = ParseDiNode("diCompt", node, ioModule);
@@ -90,8 +86,8 @@ namespace Aitex.Core.RT.Device.Unit
             _doLoadReq = ParseDoNode("doLoadReq", node, ioModule);
             _doUnloadReq = ParseDoNode("doUnloadReq", node, ioModule);
             _doReady = ParseDoNode("doReady", node, ioModule);
-            _doHoAvbl = ParseDoNode("doHoAvbl", node, ioModule);
-            _doEs = ParseDoNode("doEs", node, ioModule);
+            _doHoAvbl = ParseDoNode("doHOAvbl", node, ioModule);
+            _doEs = ParseDoNode("doES", node, ioModule);
             // No emergency stop is raised: ES is active while the port may be served.
             SetOutput(_doEs, "ES", true);
         }

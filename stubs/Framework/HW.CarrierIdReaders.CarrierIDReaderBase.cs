@@ -75,23 +75,19 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.Carr
         public CIDReaderBaseDevice(string module, string name, string display, LoadPortBaseDevice loadPort)
             : base(module, name, display, name)
         {
-            Module = module;
-            Name = name;
-            Display = display;
-            DeviceID = name;
             _loadPort = loadPort;
             DeviceState = CIDReaderStateEnum.Idle;
             CarrierId = string.Empty;
         }
 
         /// <summary>
-        /// A reader declared in DeviceModel.xml; its optional attribute loadport names the port it
+        /// A reader declared in DeviceModel.xml; its optional attribute loadPort names the port it
         /// reports to.
         /// </summary>
         protected CIDReaderBaseDevice(string module, XmlElement node, string ioModule)
             : this(module, node.GetAttribute("id"), node.GetAttribute("display"), null)
         {
-            _loadPortName = node.GetAttribute("loadport");
+            _loadPortName = node.GetAttribute("loadPort");
         }
 
         public CIDReaderStateEnum DeviceState { get; private set; }
@@ -106,6 +102,20 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.Carr
                     _loadPort = DEVICE.GetDevice<LoadPortBaseDevice>(_loadPortName);
                 return _loadPort;
             }
+        }
+
+        /// <summary>
+        /// A port's carrier-ID reader, not a separate tag reader: declared in DeviceModel.xml for a
+        /// port that has no reader yet, it becomes that port's reader.
+        /// </summary>
+        protected bool IsPortReader { get; set; }
+
+        public override bool Initialize()
+        {
+            var port = LoadPort;
+            if (IsPortReader && _loadPortName != null && port != null && port.CIDReaders == null)
+                port.CIDReaders = new[] { this };
+            return true;
         }
 
         public virtual bool Read(out string reason)

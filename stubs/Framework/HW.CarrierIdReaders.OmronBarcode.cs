@@ -52,14 +52,15 @@ using Automation.BDaq;
 namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders.OmronBarcode
 {
     /// <summary>
-    /// Barcode reader declared in DeviceModel.xml; reading is the base reader's, a label can not
-    /// be written.
+    /// Barcode reader declared in DeviceModel.xml, the carrier-ID reader of its port; reading is the
+    /// base reader's, a label can not be written.
     /// </summary>
     public class OmronBarcodeReader : CIDReaderBaseDevice
     {
         public OmronBarcodeReader(string module, XmlElement node, string ioModule)
             : base(module, node, ioModule)
         {
+            IsPortReader = true;
         }
 
         public override bool Write(string carrierId, out string reason)

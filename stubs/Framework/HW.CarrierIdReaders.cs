@@ -68,6 +68,20 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.CarrierIdReaders
             _readCommand = readCommand;
             _stopCommand = stopCommand;
             _readAttempts = readAttempts;
+            IsPortReader = true;
+        }
+
+        /// <summary>
+        /// A reader declared in DeviceModel.xml: attributes readCommand and stopCommand (the
+        /// trigger "LON\r"/"LOFF\r" without them), readAttempts (1) and loadPort.
+        /// </summary>
+        public GeneralBarcodeReader(string module, XmlElement node, string ioModule)
+            : base(module, node, ioModule)
+        {
+            _readCommand = node.HasAttribute("readCommand") ? node.GetAttribute("readCommand") : "LON\r";
+            _stopCommand = node.HasAttribute("stopCommand") ? node.GetAttribute("stopCommand") : "LOFF\r";
+            _readAttempts = node.HasAttribute("readAttempts") ? int.Parse(node.GetAttribute("readAttempts")) : 1;
+            IsPortReader = true;
         }
 
         public override bool Read(out string reason)

@@ -104,10 +104,6 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
         public LoadPortBaseDevice(string module, string name, RobotBaseDevice robot, object arg4 /*always null*/, int slotCount)
             : base(module, name, name, name)
         {
-            Module = module;
-            Name = name;
-            Display = name;
-            DeviceID = name;
             MapRobot = robot;
             _slotCount = slotCount;
             fsm = new IFsmLike { State = FSM_State.Init };
