@@ -1,6 +1,7 @@
 // Stand-in for the external equipment framework (MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts): the members the EFEM RT code calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO.Ports;
 using System.Xml;
 using System.Windows.Controls;
@@ -55,17 +56,37 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts
 
     public enum Indicator { LOAD }
 
+    /// <summary>
+    /// A load port that answers at once: a state query reads its lamps, a lamp is set at once.
+    /// </summary>
     public class LoadPort : BaseDevice
     {
-        public bool IsBusy { get; }
-        public bool IsIdle { get; }
-        public bool QueryState(out string reason) { throw new NotImplementedException(); }
-        public bool SetIndicator(Indicator light, IndicatorState state, out string reason) { throw new NotImplementedException(); }
+        private readonly Dictionary<Indicator, IndicatorState> _indicators = new Dictionary<Indicator, IndicatorState>();
+
+        public bool IsBusy { get; private set; }
+        public bool IsIdle => !IsBusy;
+
+        public bool QueryState(out string reason)
+        {
+            reason = string.Empty;
+            LOG.Info($"[{Name}] lamps: " + string.Join(", ", _indicators.Select(pair => $"{pair.Key} {pair.Value}")));
+            return true;
+        }
+
+        public bool SetIndicator(Indicator light, IndicatorState state, out string reason)
+        {
+            reason = string.Empty;
+            _indicators[light] = state;
+            return true;
+        }
     }
 
+    /// <summary>
+    /// An open stage that holds one wafer size.
+    /// </summary>
     public class OpenStageWithWaferSizeLoadPort : BaseDevice
     {
-        public WaferSize Size { get; }
-        public WaferSize WaferSize { get; }
+        public WaferSize Size { get; set; }
+        public WaferSize WaferSize => Size;
     }
 }
