@@ -53,9 +53,9 @@ namespace Aitex.Sorter.Common
 {
     public enum DeviceState { Error, Idle }
 
-    public enum FoupClampState { Null, Open, Unlocked = Open, Close, Clamp = Close, Interpose } // one state, two names: open/unlocked, closed/clamped
+    public enum FoupClampState { Clamp, Close, Interpose, Null, Open, Unlocked }
 
-    public enum FoupDockState { Close, UnDock = Close, UNDOCK = Close, Undocked = Close, Dock, DOCK = Dock, Docked = Dock, Interpose } // undocked is closed
+    public enum FoupDockState { Close, Dock, DOCK, Docked, Interpose, UnDock, UNDOCK, Undocked }
 
     public enum FoupDoorState { Close, FoupDoorOpen, Interpose, Open }
 
