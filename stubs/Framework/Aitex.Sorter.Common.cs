@@ -89,7 +89,12 @@ namespace Aitex.Sorter.Common
 
     public enum IndicatorState { Blink, Off, On, UNDOCK }
 
-    public enum LoadportCassetteState { MAP_CPLD, NonPresent, Placed }
+    /// <summary>
+    /// A cassette on the port. OpenStageJet reports a seated cassette as Placed; the robot interlock
+    /// for an open-stage port (CstType 1) asks for MAP_CPLD and names its absence "Cst Presence
+    /// signal is Off": the same state.
+    /// </summary>
+    public enum LoadportCassetteState { NonPresent, Placed, MAP_CPLD = Placed }
 
     public class Move
     {
