@@ -266,14 +266,14 @@ namespace EFEM.RT.Routines
 
                     // The robot record for the target blade must show no wafer, otherwise picking
                     // would place a second wafer on an occupied blade.
-                    if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.CenterAligner, (int)Hand.Blade0, WaferStatus.NoWafer))
+                    if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, (int)Hand.Blade0, WaferStatus.NoWafer))
                     {
                         EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_ALGINER_NG));
                         return false;
                     }
                     // The record check alone is not enough; the blade sensor must also report
                     // empty.
-                    if (!CheckSensorNoWafer(ModuleName.CenterAligner, (int)Hand.Blade0))
+                    if (!CheckSensorNoWafer(ModuleName.Robot, (int)Hand.Blade0))
                     {
                         EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_ALGINER_NG));
                         return false;
@@ -314,12 +314,12 @@ namespace EFEM.RT.Routines
 
                         // Robot slots for Blade1 start at the enum value of Blade1, so offset i
                         // selects each Blade1 position on the robot record.
-                        if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.CenterAligner, (int)blade + i, WaferStatus.NoWafer))
+                        if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, (int)blade + i, WaferStatus.NoWafer))
                         {
                             EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_ALGINER_NG));
                             return false;
                         }
-                        if (!CheckSensorNoWafer(ModuleName.CenterAligner, (int)blade + i))
+                        if (!CheckSensorNoWafer(ModuleName.Robot, (int)blade + i))
                         {
                             EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_ALGINER_NG));
                             return false;
@@ -366,12 +366,12 @@ namespace EFEM.RT.Routines
                         // With both blades, loop index i addresses robot slots 0..Blade2Slots
                         // directly, so Blade0's slot and every Blade1 slot must be empty in the
                         // record and by sensor.
-                        if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.CenterAligner, (int)i, WaferStatus.NoWafer))
+                        if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, (int)i, WaferStatus.NoWafer))
                         {
                             EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_ALGINER_NG));
                             return false;
                         }
-                        if (!CheckSensorNoWafer(ModuleName.CenterAligner, (int)i))
+                        if (!CheckSensorNoWafer(ModuleName.Robot, (int)i))
                         {
                             EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_ALGINER_NG));
                             return false;
@@ -437,7 +437,7 @@ namespace EFEM.RT.Routines
                 //check Center Aligner
                 if (blade == Hand.Blade0)
                 {
-                    if (!CheckSeneorHasWafer(ModuleName.CenterAligner, (int)blade))
+                    if (!CheckSeneorHasWafer(ModuleName.Robot, (int)blade))
                     {
                         EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_WAFER_DISAPPEAR));
                         return false;
@@ -447,7 +447,7 @@ namespace EFEM.RT.Routines
                 {
                     for (int i = 0; i < robot.Blade2Slots; i++)
                     {
-                        if (!CheckSeneorHasWafer(ModuleName.CenterAligner, (int)Hand.Blade1 + i))
+                        if (!CheckSeneorHasWafer(ModuleName.Robot, (int)Hand.Blade1 + i))
                         {
                             EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_WAFER_DISAPPEAR));
                             return false;
@@ -459,7 +459,7 @@ namespace EFEM.RT.Routines
                     // Both blades: robot slots 0..Blade2Slots must all sense a wafer.
                     for (int i = 0; i < robot.Blade2Slots + 1; i++)
                     {
-                        if (!CheckSeneorHasWafer(ModuleName.CenterAligner, (int)i))
+                        if (!CheckSeneorHasWafer(ModuleName.Robot, (int)i))
                         {
                             EV.PostMessage(ModuleName.System.ToString(), (EventEnum)(EventCodeEnum.PICK_WAFER_DISAPPEAR));
                             return false;
