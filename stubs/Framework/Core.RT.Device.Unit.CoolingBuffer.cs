@@ -53,7 +53,7 @@ using Automation.BDaq;
 namespace Aitex.Core.RT.Device.Unit
 {
     /// <summary>
-    /// A cooling buffer or IO aligner: a wafer station whose lift pins move up (the robot can reach
+    /// A cooling buffer or IO aligner: a one-slot wafer station whose lift pins move up (the robot can reach
     /// the wafer) or down, to a height set by the wafer size. Built from DeviceModel.xml
     /// (&lt;IoCoolingBuffer id="CoolingBuffer1" display="Cooling buffer 1" doUp="DO_…" doDown="DO_…"/&gt;).
     /// A move sets the up/down outputs and ends in Monitor after a short time; the pins start down.
@@ -74,6 +74,7 @@ namespace Aitex.Core.RT.Device.Unit
         {
             _doUp = ParseDoNode("doUp", node, ioModule);
             _doDown = ParseDoNode("doDown", node, ioModule);
+            Singleton<WaferManager>.Instance.SubscribeLocation(Name, 1);
         }
 
         public bool Busy => _command.Running;

@@ -53,8 +53,8 @@ using Automation.BDaq;
 namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot
 {
     /// <summary>
-    /// The pre-aligner. Built from DeviceModel.xml (&lt;Aligner id="Aligner" display="Aligner"/&gt;).
-    /// Each command takes a short time and ends in Monitor; Align turns the wafer to the angle, which
+    /// The pre-aligner, a one-slot wafer station. Built from DeviceModel.xml
+    /// (&lt;Aligner id="Aligner" display="Aligner"/&gt;). Each command takes a short time and ends in Monitor; Align turns the wafer to the angle, which
     /// Notch then reports.
     /// </summary>
     public class Aligner : BaseDevice
@@ -69,6 +69,7 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robot
             : base(module, node.GetAttribute("id"), node.GetAttribute("display"), node.GetAttribute("id"))
         {
             SubstrateSize = WaferSize.Unknown;
+            Singleton<WaferManager>.Instance.SubscribeLocation(Name, 1);
         }
 
         public bool Busy => _command.Running;
