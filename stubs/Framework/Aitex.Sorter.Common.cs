@@ -57,8 +57,8 @@ namespace Aitex.Sorter.Common
     /// <summary>HirataLoadPort reports a clamped carrier as Close and a released one as Open; the tasks wait for Clamp and Unlocked.</summary>
     public enum FoupClampState { Null, Clamp, Close = Clamp, Open, Unlocked = Open, Interpose }
 
-    /// <summary>The load ports report Docked/Undocked; the tasks and routines test Dock/DOCK and UnDock/UNDOCK. Close (ClosePolicy) is a state of its own.</summary>
-    public enum FoupDockState { Undocked, UnDock = Undocked, UNDOCK = Undocked, Docked, Dock = Docked, DOCK = Docked, Close, Interpose }
+    /// <summary>The load ports report Docked/Undocked; the tasks and routines test Dock/DOCK and UnDock/UNDOCK. Close (ClosePolicy, OpenTask) is the undocked carrier: HirataLoadPort reports only Undocked/Docked, and OPEN starts only from Close.</summary>
+    public enum FoupDockState { Undocked, UnDock = Undocked, UNDOCK = Undocked, Close = Undocked, Docked, Dock = Docked, DOCK = Docked, Interpose }
 
     /// <summary>OpenStageJet reports its doorless stage as FoupDoorOpen; NoPosPolicy tests Open.</summary>
     public enum FoupDoorState { Close, Open, FoupDoorOpen = Open, Interpose }
