@@ -17,13 +17,25 @@ namespace EFEM.RT.Tests
         private static readonly object _locker = new object();
         private static bool _started;
 
+        /// <summary>A free port for this run, so that a runtime started by hand doesn't answer the tests.</summary>
+        public static readonly int Port = FreePort();
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public Runtime()
         {
             lock (_locker)
             {
                 if (_started)
                     return;
-                RtHost.Program.Start();
+                RtHost.Program.Start(Port);
                 _started = true;
             }
         }
@@ -41,9 +53,9 @@ namespace EFEM.RT.Tests
         private readonly NetworkStream _stream;
         private readonly StringBuilder _pending = new StringBuilder();
 
-        public HostClient(int port = 13000)
+        public HostClient()
         {
-            _client = new TcpClient("127.0.0.1", port);
+            _client = new TcpClient("127.0.0.1", Runtime.Port);
             _stream = _client.GetStream();
         }
 
