@@ -5,4 +5,4 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build stubs/RtHost -v q -nologo >/dev/null
 cd stubs/RtHost/bin/Debug/net48
-MONO_IOMAP=all exec mono RtHost.exe
+MONO_IOMAP=all exec mono RtHost.exe "$@"
