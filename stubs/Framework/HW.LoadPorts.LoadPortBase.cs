@@ -381,6 +381,7 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
         public override void Monitor()
         {
             RefreshCarrier();
+            _isDocked = DockState == FoupDockState.Dock;
             lock (_fsmLocker)
             {
                 while (true)
@@ -771,7 +772,6 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
             DoorState = FoupDoorState.Close;
             DockState = FoupDockState.UnDock;
             ClampState = FoupClampState.Unlocked;
-            _isDocked = false;
             _isMapped = false;
             return true;
         }
@@ -802,7 +802,6 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
             ClampState = FoupClampState.Clamp;
             DockState = FoupDockState.Dock;
             DoorState = FoupDoorState.Open;
-            _isDocked = true;
             MapFromStateFile();
             return true;
         }
@@ -825,7 +824,6 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
             DoorState = FoupDoorState.Close;
             DockState = FoupDockState.UnDock;
             ClampState = FoupClampState.Unlocked;
-            _isDocked = false;
             _isMapped = false;
             Singleton<WaferManager>.Instance.DeleteWafer(LPModuleName, 0, _slotCount);
             return true;
@@ -889,12 +887,10 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
                 case "Dock":
                     ClampState = FoupClampState.Clamp;
                     DockState = FoupDockState.Dock;
-                    _isDocked = true;
-                    break;
+                            break;
                 case "Undock":
                     DockState = FoupDockState.UnDock;
-                    _isDocked = false;
-                    _isMapped = false;
+                            _isMapped = false;
                     break;
                 case "OpenDoor":
                     DoorState = FoupDoorState.Open;
