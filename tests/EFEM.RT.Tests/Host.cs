@@ -86,7 +86,8 @@ namespace EFEM.RT.Tests
                 try
                 {
                     int count = _stream.Read(buffer, 0, buffer.Length);
-                    if (count == 0)
+                    Closed = count == 0;
+                    if (Closed)
                         return null;
                     _pending.Append(Encoding.ASCII.GetString(buffer, 0, count));
                 }
@@ -114,6 +115,9 @@ namespace EFEM.RT.Tests
         }
 
         public List<string> Seen { get; } = new List<string>();
+
+        /// <summary>True once the runtime has closed this connection.</summary>
+        public bool Closed { get; private set; }
 
         /// <summary>Answers the first INF:READY/COMM.</summary>
         public HostClient Handshake()

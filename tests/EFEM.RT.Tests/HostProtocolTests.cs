@@ -13,6 +13,14 @@ namespace EFEM.RT.Tests
                 Assert.Equal("INF:READY/COMM", host.Read());
                 host.Send("ACK:READY/COMM");
                 Assert.Equal("NAK:NOSUCH/P1", host.Command("MOV:NOSUCH/P1"));
+
+                // A second host replaces the first session.
+                using (var second = new HostClient().Handshake())
+                {
+                    Assert.Null(host.Read(2000));
+                    Assert.True(host.Closed);
+                    Assert.StartsWith("ACK:MODE", second.Command("GET:MODE"));
+                }
             }
         }
 
