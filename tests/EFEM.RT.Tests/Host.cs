@@ -29,18 +29,46 @@ namespace EFEM.RT.Tests
             return port;
         }
 
+        private static readonly List<System.Diagnostics.Process> _stubs = new List<System.Diagnostics.Process>();
+
         public Runtime()
         {
             lock (_locker)
             {
                 if (_started)
                     return;
+                StartHirataPort();
                 RtHost.Program.Start(Port);
                 _started = true;
             }
         }
 
-        public void Dispose() { }
+        /// <summary>
+        /// The Hirata port (LP3) at the far end of a pty pair of this run's own, as stubs/start.sh
+        /// starts it; this run's configuration names the pty.
+        /// </summary>
+        private static void StartHirataPort()
+        {
+            string pty = Path.Combine(Path.GetTempPath(), "efem-test-" + Port);
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Efem.sccfg");
+            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config),
+                "(name=\"PortName\" default=\")[^\"]*", "${1}" + pty));
+            _stubs.Add(System.Diagnostics.Process.Start("socat", $"pty,raw,echo=0,link={pty} pty,raw,echo=0,link={pty}-sim"));
+            for (int i = 0; i < 50 && !File.Exists(pty + "-sim"); i++)
+                Thread.Sleep(100);
+            _stubs.Add(System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"HirataSim.exe {pty}-sim")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            }));
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in _stubs)
+                process.Kill();
+        }
     }
 
     [CollectionDefinition("Runtime")]
