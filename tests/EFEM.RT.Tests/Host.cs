@@ -17,18 +17,58 @@ namespace EFEM.RT.Tests
         private static readonly object _locker = new object();
         private static bool _started;
 
+        /// <summary>A free port for this run, so that a runtime started by hand doesn't answer the tests.</summary>
+        public static readonly int Port = FreePort();
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static readonly List<System.Diagnostics.Process> _stubs = new List<System.Diagnostics.Process>();
+
         public Runtime()
         {
             lock (_locker)
             {
                 if (_started)
                     return;
-                RtHost.Program.Start();
+                StartHirataPort();
+                RtHost.Program.Start(Port);
                 _started = true;
             }
         }
 
-        public void Dispose() { }
+        /// <summary>
+        /// The Hirata port (LP3) at the far end of a pty pair of this run's own, as stubs/start.sh
+        /// starts it; this run's configuration names the pty.
+        /// </summary>
+        private static void StartHirataPort()
+        {
+            string pty = Path.Combine(Path.GetTempPath(), "efem-test-" + Port);
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "Efem.sccfg");
+            File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config),
+                "(name=\"PortName\" default=\")[^\"]*", "${1}" + pty));
+            _stubs.Add(System.Diagnostics.Process.Start("socat", $"pty,raw,echo=0,link={pty} pty,raw,echo=0,link={pty}-sim"));
+            for (int i = 0; i < 50 && !File.Exists(pty + "-sim"); i++)
+                Thread.Sleep(100);
+            _stubs.Add(System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"HirataSim.exe {pty}-sim")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            }));
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in _stubs)
+                process.Kill();
+        }
     }
 
     [CollectionDefinition("Runtime")]
@@ -41,9 +81,9 @@ namespace EFEM.RT.Tests
         private readonly NetworkStream _stream;
         private readonly StringBuilder _pending = new StringBuilder();
 
-        public HostClient(int port = 13000)
+        public HostClient()
         {
-            _client = new TcpClient("127.0.0.1", port);
+            _client = new TcpClient("127.0.0.1", Runtime.Port);
             _stream = _client.GetStream();
         }
 
@@ -74,7 +114,8 @@ namespace EFEM.RT.Tests
                 try
                 {
                     int count = _stream.Read(buffer, 0, buffer.Length);
-                    if (count == 0)
+                    Closed = count == 0;
+                    if (Closed)
                         return null;
                     _pending.Append(Encoding.ASCII.GetString(buffer, 0, count));
                 }
@@ -102,6 +143,9 @@ namespace EFEM.RT.Tests
         }
 
         public List<string> Seen { get; } = new List<string>();
+
+        /// <summary>True once the runtime has closed this connection.</summary>
+        public bool Closed { get; private set; }
 
         /// <summary>Answers the first INF:READY/COMM.</summary>
         public HostClient Handshake()
