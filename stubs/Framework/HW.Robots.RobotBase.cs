@@ -365,7 +365,7 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase
         /// <summary>
         /// One character per slot, slot 0 first: '1' where the station's wafer records hold a wafer,
         /// '0' where not. A carrier the system has never mapped has no records yet; it holds what
-        /// the device-state file says ("LoadPort1.SlotMap=1100…"), or a wafer in every slot.
+        /// the device-state file says ("LP1.SlotMap=1100…"), or a wafer in every slot.
         /// </summary>
         private string ScanSlots(ModuleName module)
         {
