@@ -55,13 +55,12 @@ namespace MECF.Framework.Common.SubstrateTrackings
         {
             lock (_locations)
             {
-                ModuleName key = ModuleHelper.Canonical(module);
-                if (_locations.TryGetValue(key, out WaferInfo[] old) && old.Length == slotCount)
+                if (_locations.TryGetValue(module, out WaferInfo[] old) && old.Length == slotCount)
                     return;
                 var slots = new WaferInfo[slotCount];
                 for (int i = 0; i < slotCount; i++)
-                    slots[i] = old != null && i < old.Length ? old[i] : Empty(key, i);
-                _locations[key] = slots;
+                    slots[i] = old != null && i < old.Length ? old[i] : Empty(module, i);
+                _locations[module] = slots;
             }
         }
 
@@ -75,7 +74,15 @@ namespace MECF.Framework.Common.SubstrateTrackings
 
         public bool CheckNoWafer(string module, int slot) { return CheckNoWafer(module.Converter(), slot); }
 
-        public bool CheckWafer(ModuleName module, int slot, WaferStatus status) { return Slots(module, slot)?[slot].Status == status; }
+        /// <summary>
+        /// Whether the slot is as the status says: Empty, NoWafer and None ask for an empty slot,
+        /// any other status for a slot that holds a wafer.
+        /// </summary>
+        public bool CheckWafer(ModuleName module, int slot, WaferStatus status)
+        {
+            bool empty = status == WaferStatus.Empty || status == WaferStatus.NoWafer || status == WaferStatus.None;
+            return empty ? CheckNoWafer(module, slot) : CheckHasWafer(module, slot);
+        }
 
         public WaferInfo CreateWafer(ModuleName module, int slot, WaferStatus status, WaferSize size)
         {
@@ -111,15 +118,14 @@ namespace MECF.Framework.Common.SubstrateTrackings
                     LOG.Write($"create wafer: {module} slot {slot + 1} is not a wafer location");
                     return null;
                 }
-                ModuleName key = ModuleHelper.Canonical(module);
                 var wafer = new WaferInfo
                 {
-                    Station = (int)key,
+                    Station = (int)module,
                     Slot = slot,
-                    OriginStation = (int)key,
+                    OriginStation = (int)module,
                     OriginSlot = slot,
                     Status = status,
-                    WaferID = $"{key}.{slot + 1:D2}.{++_nextId}",
+                    WaferID = $"{module}.{slot + 1:D2}.{++_nextId}",
                 };
                 slots[slot] = wafer;
                 return wafer;
@@ -134,7 +140,7 @@ namespace MECF.Framework.Common.SubstrateTrackings
                 {
                     WaferInfo[] slots = Slots(module, slot);
                     if (slots != null)
-                        slots[slot] = Empty(ModuleHelper.Canonical(module), slot);
+                        slots[slot] = Empty(module, slot);
                 }
             }
         }
@@ -153,8 +159,8 @@ namespace MECF.Framework.Common.SubstrateTrackings
                 if (source == null || target == null || source[fromSlot].IsEmpty || !target[toSlot].IsEmpty)
                     return false;
                 wafer = source[fromSlot];
-                source[fromSlot] = Empty(ModuleHelper.Canonical(from), fromSlot);
-                wafer.Station = (int)ModuleHelper.Canonical(to);
+                source[fromSlot] = Empty(from, fromSlot);
+                wafer.Station = (int)to;
                 wafer.Slot = toSlot;
                 target[toSlot] = wafer;
             }
@@ -186,7 +192,7 @@ namespace MECF.Framework.Common.SubstrateTrackings
         public WaferInfo[] GetWafers(ModuleName module)
         {
             lock (_locations)
-                return _locations.TryGetValue(ModuleHelper.Canonical(module), out WaferInfo[] slots) ? (WaferInfo[])slots.Clone() : new WaferInfo[0];
+                return _locations.TryGetValue(module, out WaferInfo[] slots) ? (WaferInfo[])slots.Clone() : new WaferInfo[0];
         }
 
         public WaferSize GetWaferSize(ModuleName module, int slot) { return GetWafer(module, slot).Size; }
@@ -218,7 +224,7 @@ namespace MECF.Framework.Common.SubstrateTrackings
         private WaferInfo[] Slots(ModuleName module, int slot)
         {
             lock (_locations)
-                return _locations.TryGetValue(ModuleHelper.Canonical(module), out WaferInfo[] slots) && slot >= 0 && slot < slots.Length ? slots : null;
+                return _locations.TryGetValue(module, out WaferInfo[] slots) && slot >= 0 && slot < slots.Length ? slots : null;
         }
 
         private static WaferInfo Empty(ModuleName module, int slot)
