@@ -60,8 +60,9 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase
     /// which the device loop calls every 100 ms: the robot is idle again and ActionDone reports the
     /// result. The wafer records of the Robot module are what the blades hold (slot 0 the first blade,
     /// slot 1 the second; see Hand): a finished pick moves the station's records onto the blades, a
-    /// place moves them back, and blade presence reads them. A pick from an empty slot, or a place onto
-    /// an occupied one, ends in error, as the real arm's vacuum check would.
+    /// place moves them back (so does backing out of a loading position, see Move), and blade
+    /// presence reads them. A pick from an empty slot, or a place onto an occupied one, ends in
+    /// error, as the real arm's vacuum check would.
     /// </summary>
     public class RobotBaseDevice : BaseDevice
     {
@@ -462,9 +463,19 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.Robots.RobotBase
 
         #region commands
 
+        /// <summary>
+        /// A move. Backing out of a station's loading position ends a hand-over done in steps (the
+        /// load-lock MPNT steps): to WaitPosition the blade comes back with the station's wafer, to
+        /// BackwardLoadingPositon it leaves its released wafer there.
+        /// </summary>
         private bool Move(string command, Hand blade, ModuleName target, int slot, RobotPostionEnum position)
         {
-            return Start($"{command} {target} slot {slot + 1} {position} by {blade}", CommandKind.Motion, MotionTime, null, out _, blade, target);
+            Func<string> complete = null;
+            if (position == RobotPostionEnum.WaitPosition)
+                complete = () => PickWafers(blade, target, slot);
+            else if (position == RobotPostionEnum.BackwardLoadingPositon)
+                complete = () => PlaceWafers(blade, target, slot);
+            return Start($"{command} {target} slot {slot + 1} {position} by {blade}", CommandKind.Motion, MotionTime, complete, out _, blade, target);
         }
 
         private bool Transfer(string command, Hand blade, string target, int slot, Func<string> complete)

@@ -236,7 +236,7 @@ namespace EFEM.RT.Routines
                     // The robot record at slot 0 must be empty (WaferStatus.None) before picking.
                     // The sensor check below must agree, so the record and the hardware are
                     // checked separately.
-                    hasWafer = Singleton<WaferManager>.Instance.CheckWafer(ModuleName.RobotEx, 0, WaferStatus.None);
+                    hasWafer = Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, 0, WaferStatus.None);
                     if (!hasWafer)
                     {
                         EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForBelowUpSlot);
@@ -245,7 +245,7 @@ namespace EFEM.RT.Routines
 
                     // The record alone is not enough. The blade sensor must also read no wafer at
                     // robot slot 0.
-                    hasWafer = CheckSensorNoWafer(ModuleName.RobotEx, 0);
+                    hasWafer = CheckSensorNoWafer(ModuleName.Robot, 0);
                     if (!hasWafer)
                     {
                         EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForBelowUpSlot);
@@ -281,14 +281,14 @@ namespace EFEM.RT.Routines
                         // Robot record slots for Blade2 start at (int)blade and run for
                         // Blade2Slots entries, so each source slot slot + i lines up with robot
                         // slot (int)blade + i.
-                        bool blackHasWafer = Singleton<WaferManager>.Instance.CheckWafer(ModuleName.RobotEx, (int)blade + i, WaferStatus.None);
+                        bool blackHasWafer = Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, (int)blade + i, WaferStatus.None);
                         if (!blackHasWafer)
                         {
                             EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForBelowUpSlot);
                             return false;
                         }
 
-                        blackHasWafer = CheckSensorNoWafer(ModuleName.RobotEx, (int)blade + i);
+                        blackHasWafer = CheckSensorNoWafer(ModuleName.Robot, (int)blade + i);
                         if (!blackHasWafer)
                         {
                             EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForBelowUpSlot);
@@ -332,14 +332,14 @@ namespace EFEM.RT.Routines
                             hasWafer = Singleton<WaferManager>.Instance.CheckWafer(chamber, slot, WaferStatus.Process);
                         }
 
-                        bool blackHasWafer = Singleton<WaferManager>.Instance.CheckWafer(ModuleName.RobotEx, i, WaferStatus.None);
+                        bool blackHasWafer = Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, i, WaferStatus.None);
                         if (!blackHasWafer)
                         {
                             EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForBelowUpSlot);
                             return false;
                         }
 
-                        blackHasWafer = CheckSensorNoWafer(ModuleName.RobotEx, i);
+                        blackHasWafer = CheckSensorNoWafer(ModuleName.Robot, i);
                         if (!blackHasWafer)
                         {
                             EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForBelowUpSlot);
@@ -471,7 +471,7 @@ namespace EFEM.RT.Routines
                 if (blade == Hand.Blade1)
                 {
                     // Blade1 reads the sensor at robot slot (int)Hand.Blade1.
-                    bool result = CheckSeneorHasWafer(ModuleName.RobotEx, (int)blade);
+                    bool result = CheckSeneorHasWafer(ModuleName.Robot, (int)blade);
                     if (!result)
                     {
                         EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForCheckMapping);
@@ -484,7 +484,7 @@ namespace EFEM.RT.Routines
                     // Blade2Slots.
                     for (int i = 0; i < robot.Blade2Slots; i++)
                     {
-                        bool result = CheckSeneorHasWafer(ModuleName.RobotEx, 1 + i);
+                        bool result = CheckSeneorHasWafer(ModuleName.Robot, 1 + i);
                         if (!result)
                         {
                             EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForCheckMapping);
@@ -496,7 +496,7 @@ namespace EFEM.RT.Routines
                 {
                     for (int i = 0; i < robot.Blade2Slots + 1; i++)
                     {
-                        bool result = CheckSeneorHasWafer(ModuleName.RobotEx, i);
+                        bool result = CheckSeneorHasWafer(ModuleName.Robot, i);
                         if (!result)
                         {
                             EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForCheckMapping);

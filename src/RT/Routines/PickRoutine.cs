@@ -177,14 +177,9 @@ namespace EFEM.RT.Routines
        
                 CheckBeforePick((int)Pick.CheckBeforePick, "Check wafer information", Source, Slot, Blade, m => Notify(m), m => Stop(m));
 
-                // For load locks no robot move is issued here, yet the records are still checked
-                // and updated and the blades are still expected to sense wafers afterward.
-                if (!ModuleHelper.IsLoadLock(Source))
-                {
-                    PickWafer((int)Pick.PickWafer, "Pick wafer", Source, Slot, Blade, OffsetX, OffsetY, OffsetZ, m => Notify(m), m => Stop(m));
+                PickWafer((int)Pick.PickWafer, "Pick wafer", Source, Slot, Blade, OffsetX, OffsetY, OffsetZ, m => Notify(m), m => Stop(m));
 
-                    WaitRobotMotion((int)Pick.WaitPick, robot, "Wait picked", _timeout, m => Notify(m), m => Stop(m));
-                }
+                WaitRobotMotion((int)Pick.WaitPick, robot, "Wait picked", _timeout, m => Notify(m), m => Stop(m));
        
                 PostMessage((int)Pick.PostMessage, string.Format("{0}{1:D2} by {2}.", Source.ToString(), Slot + 1, Blade.ToString()));
 

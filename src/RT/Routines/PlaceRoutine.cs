@@ -149,13 +149,8 @@ namespace EFEM.RT.Routines
                 CheckBladeWaferIsExist((int)Place.CheckWaferPrecense, robot, Blade, _timeout);
                 WaitRobotMotion((int)Place.WaitCheckWaferPrecense, robot, "Wait finish check wafer", _timeout, Notify, Stop);
                 CheckBeforePlace((int)Place.CheckBeforePlace, "Check wafer before place", Station, Slot, Blade, Notify, Stop);
-                // Load locks are never given a robot place command in this routine. For them only
-                // the checks, the door close and the bookkeeping run.
-                if (!ModuleHelper.IsLoadLock(Station))
-                {
-                    PlaceWafer((int)Place.PlaceWafer, "Place wafer", Station, Slot, Blade, OffsetX, OffsetY, OffsetZ, Notify, Stop);
-                    WaitRobotMotion((int)Place.WaitPlace, robot, "Wait wafer placed", _timeout, Notify, Stop);
-                }
+                PlaceWafer((int)Place.PlaceWafer, "Place wafer", Station, Slot, Blade, OffsetX, OffsetY, OffsetZ, Notify, Stop);
+                WaitRobotMotion((int)Place.WaitPlace, robot, "Wait wafer placed", _timeout, Notify, Stop);
                 // The routine closes the atmospheric door itself only offline, and only when door
                 // control is configured as station-driven.
                 if (LoadLockDoorControlByStation && ModuleHelper.IsLoadLock(Station) && !(Singleton<EfemEntity>.Instance.IsOnlineMode))

@@ -167,13 +167,13 @@ namespace EFEM.RT.Tasks
             if (IsGetCommand(taskEnum))
             {
                 #region Get Precondition
-                // Only GB checks the arm: the chosen FM slot (ARM1 is slot 0, ARM2 is slot 1, BOTH
+                // Only GB checks the arm: the chosen FM slot (ARM1 is slot 1, ARM2 is slot 0, BOTH
                 // is both) must be empty before the pick. G1 and G4 skip this check.
                 if (taskEnum == MpntTaskEnum.GB)
                 {
                     if (hand == Hand.ARM1)
                     {
-                        if (!Singleton<WaferManager>.Instance.CheckNoWafer(ModuleName.FM, 0))
+                        if (!Singleton<WaferManager>.Instance.CheckNoWafer(ModuleName.FM, 1))
                         {
                             result = "WAFER";
                             return false;
@@ -181,7 +181,7 @@ namespace EFEM.RT.Tasks
                     }
                     else if (hand == Hand.ARM2)
                     {
-                        if (!Singleton<WaferManager>.Instance.CheckNoWafer(ModuleName.FM, 1))
+                        if (!Singleton<WaferManager>.Instance.CheckNoWafer(ModuleName.FM, 0))
                         {
                             result = "WAFER";
                             return false;
@@ -218,7 +218,7 @@ namespace EFEM.RT.Tasks
                 {
                     if (hand == Hand.ARM1)
                     {
-                        if (!Singleton<WaferManager>.Instance.CheckHasWafer(ModuleName.FM, 0))
+                        if (!Singleton<WaferManager>.Instance.CheckHasWafer(ModuleName.FM, 1))
                         {
                             result = "NONWAF";
                             return false;
@@ -226,7 +226,7 @@ namespace EFEM.RT.Tasks
                     }
                     else if (hand == Hand.ARM2)
                     {
-                        if (!Singleton<WaferManager>.Instance.CheckHasWafer(ModuleName.FM, 1))
+                        if (!Singleton<WaferManager>.Instance.CheckHasWafer(ModuleName.FM, 0))
                         {
                             result = "NONWAF";
                             return false;

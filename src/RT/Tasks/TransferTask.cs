@@ -84,7 +84,7 @@ namespace EFEM.RT.Tasks
             if (ModuleHelper.IsLoadPort(dstMod))
             {
                 var dHandler = DEVICE.GetDevice<OpenStageWithWaferSizeLoadPort>(dstMod.ToString());
-                if (dstslot == 1 && dHandler.WaferSize == WaferSize.WS3)
+                if (dstslot == 1 && dHandler?.WaferSize == WaferSize.WS3)
                 {
                     EV.PostWarningLog("EFEM", $"{dstMod} is 3\', slot 1 is disabled");
                     result = PARAM_NG;
@@ -95,7 +95,7 @@ namespace EFEM.RT.Tasks
             if (ModuleHelper.IsLoadPort(srcMod))
             {
                 var sHandler = DEVICE.GetDevice<OpenStageWithWaferSizeLoadPort>(srcMod.ToString());
-                if (srcslot == 1 && sHandler.WaferSize == WaferSize.WS3)
+                if (srcslot == 1 && sHandler?.WaferSize == WaferSize.WS3)
                 {
                     EV.PostWarningLog("EFEM", $"{srcMod} is 3\', slot 1 is disabled");
                     result = PARAM_NG;
