@@ -1534,9 +1534,10 @@ namespace EFEM.RT.Modules
 
         private bool fStartTransfer(object[] objs)
         {
-            Running = true;
+            bool started = _staticTransfer.Start(objs);
             // Only a forward move sets Running here. Return does not.
-            return _staticTransfer.Start(objs);
+            Running = true;
+            return started;
         }
 
         private bool fStartReturn(object[] objs)
