@@ -265,7 +265,7 @@ namespace EFEM.RT.Devices
                 // door closed and no wafer protrusion reported. Nothing in this class lowers it.
                 if (SC.GetValue<int>("LoadPort.LP1.CstType") == 1)
                 {
-                    if (DeviceModel.SensorCstDoorClosed.Value && !DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort.ToString()).IsWaferProtrude)
+                    if (DeviceModel.SensorCstDoorClosed.Value && !DEVICE.GetDevice<LoadPortBaseDevice>(ModuleName.LoadPort1.ToString()).IsWaferProtrude)
                     {
                         string @do;
                         DeviceModel.TrigSafetytoSMIF1.SetTrigger(true, out @do);
