@@ -35,7 +35,8 @@ namespace MECF.Framework.Common.SubstrateTrackings
         }
     }
 
-    public enum EnumE90Status { NeedProcess, Processed }
+    /// <summary>None: a wafer no job has taken yet (the state of a new wafer record).</summary>
+    public enum EnumE90Status { None, NeedProcess, Processed }
 
     public enum EnumWaferProcessStatus { DIFFERENT_CRID, INPROCESS, NotProcess, Processed, Start }
 
@@ -147,7 +148,8 @@ namespace MECF.Framework.Common.SubstrateTrackings
 
         /// <summary>
         /// Moves a wafer record from one slot to another, as the robot does when it picks or places,
-        /// and reports its arrival (WAFER_ARRIVE_POSITION).
+        /// and reports its arrival (WAFER_ARRIVE_POSITION). A wafer waiting for this move (NeedProcess)
+        /// is Processed once it reaches its destination slot.
         /// </summary>
         internal bool WaferMoved(ModuleName from, int fromSlot, ModuleName to, int toSlot)
         {
@@ -163,6 +165,8 @@ namespace MECF.Framework.Common.SubstrateTrackings
                 wafer.Station = (int)to;
                 wafer.Slot = toSlot;
                 target[toSlot] = wafer;
+                if (wafer.SubstE90Status == EnumE90Status.NeedProcess && wafer.DestinationStation == wafer.Station && wafer.DestinationSlot == toSlot)
+                    wafer.SubstE90Status = EnumE90Status.Processed;
             }
             Singleton<EventManager>.Instance.Post(new EventItem
             {
