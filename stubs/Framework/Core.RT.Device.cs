@@ -163,7 +163,8 @@ namespace Aitex.Core.RT.Device
     /// </summary>
     public class DeviceEntityT<T> : Entity
     {
-        public enum MSG { DEVICERESET, Error_Reset, RESET }
+        /// <summary>System.Reset posts the bare number 3 (RESET).</summary>
+        public enum MSG { DEVICERESET = 1, Error_Reset, RESET }
 
         public DeviceEntityT()
         {
