@@ -80,6 +80,7 @@ namespace Aitex.Core.RT.Device.Unit
             _lights[LightType.LightGreen] = Green;
             _lights[LightType.LightBlue] = Blue;
             _lights[LightType.LightBuzzer1] = Buzzer1;
+            Aitex.Core.RT.OperationCenter.OP.Subscribe($"{Module}.{Name}.Reset", (op, args) => { Reset(); return true; });
         }
 
         public SignalLight Red { get; }
