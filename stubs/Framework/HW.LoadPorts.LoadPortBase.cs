@@ -124,6 +124,11 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
 
             Singleton<WaferManager>.Instance.SubscribeLocation(LPModuleName, slotCount);
             RefreshCarrier();
+            // The port's commands as operations "<port>.<command>" (DeviceOperation from the UI).
+            OP.Subscribe($"{Name}.Home", (op, args) => Home(out _));
+            OP.Subscribe($"{Name}.Load", (op, args) => Load(out _));
+            OP.Subscribe($"{Name}.Unload", (op, args) => Unload(out _));
+            OP.Subscribe($"{Name}.Reset", (op, args) => LoadportReset(out _));
         }
 
         #region state
