@@ -5,7 +5,8 @@
 // (HomeOver, MapOver, UnloadOver, ResetOver, FinishFunc, Error…) are queued and handled at the next
 // Monitor(), so a driver thread never waits on the state machine. A hook the subclass does not
 // override plays the port itself: the command takes a short time and leaves the port in the state
-// it implies (clamped, docked, door open, mapped …); the carrier (placed, present, slot map, carrier
+// it implies (clamped, docked, door open, mapped …); a base fComplete… hook moves the port only
+// after the base's own fStart… hook played the command. The carrier (placed, present, slot map, carrier
 // ID) is then read from the device-state file, keys "<port>.Placed", "<port>.Present",
 // "<port>.SlotMap", "<port>.CarrierId", "<port>.WaferSize".
 using System;
@@ -746,6 +747,12 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
 
         private bool SimDone() => _simAction != null && _simTimer.ElapsedMilliseconds >= _simDuration;
 
+        /// <summary>
+        /// True when the base played this action; a port that runs it through its own fStart… hook
+        /// (OpenStageJet's load, unload and home) keeps the state it has.
+        /// </summary>
+        private bool Played(string action) => _simAction == action;
+
         private bool CarrierOnPort => _isPlaced && _isPresent;
 
         private void MapFromStateFile()
@@ -769,6 +776,8 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
 
         protected virtual bool fCompleteInit(object[] param)
         {
+            if (!Played("Home"))
+                return true;
             DoorState = FoupDoorState.Close;
             DockState = FoupDockState.UnDock;
             ClampState = FoupClampState.Unlocked;
@@ -799,6 +808,8 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
 
         protected virtual bool fCompleteLoad(object[] param)
         {
+            if (!Played("Load"))
+                return true;
             ClampState = FoupClampState.Clamp;
             DockState = FoupDockState.Dock;
             DoorState = FoupDoorState.Open;
@@ -821,6 +832,8 @@ namespace MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBas
 
         protected virtual bool fCompleteUnload(object[] param)
         {
+            if (!Played("Unload"))
+                return true;
             DoorState = FoupDoorState.Close;
             DockState = FoupDockState.UnDock;
             ClampState = FoupClampState.Unlocked;
