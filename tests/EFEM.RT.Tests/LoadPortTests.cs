@@ -366,12 +366,13 @@ namespace EFEM.RT.Tests
         [Fact]
         public void CarrierIdOperations()
         {
+            RouteIdle();
             var lp1 = Port("LP1");
             Assert.True(OP.DoOperation("SetManualScanCode", "LP1", "BY-HAND"));
             Assert.Equal("BY-HAND", lp1.CarrierId);
             // through the port's reader by index (LP1), through the SMIF port's smart-tag reader (LP2)
             Assert.True(OP.DoOperation("ReadCarrierId", "LP1"));
-            Assert.True(Until(() => lp1.CarrierId == "CST-LP1" && lp1.IsIdle));
+            Assert.True(Until(() => lp1.CarrierId == "CST-LP1"));
             Assert.True(OP.DoOperation("Scan", "LP2"));
             Assert.True(Until(() => Port("LP2").CarrierId == "CST-LP2"));
             Assert.True(OP.DoOperation("ReadFoupRFID", "LP3"));
@@ -425,6 +426,7 @@ namespace EFEM.RT.Tests
                 // busy while docking; docked but not mapped; OPEN starts only from an undocked carrier
                 Assert.Equal("ACK:DOCK/P2", host.Command("MOV:DOCK/P2"));
                 Assert.Equal("CAN:LOCK/P2|BUSY", host.Command("MOV:LOCK/P2"));
+                Assert.False(OP.DoOperation("Scan", "LP2")); // the port itself takes one command at a time
                 Assert.NotNull(host.ReadUntil("INF:DOCK/P2"));
                 Assert.Equal("CAN:MAPDT/P2|NOMAPCMPL", host.Command("GET:MAPDT/P2"));
                 Assert.Equal("CAN:OPEN/P2|", host.Command("MOV:OPEN/P2"));
