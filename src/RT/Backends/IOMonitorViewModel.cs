@@ -163,9 +163,8 @@ namespace EFEM.RT.Backends
         /// </summary>
         protected override void Poll()
         {
-            // Collects one "1" or "0" per point, DI first then DO; more than 128 points overflow
-            // this array.
-            string[] io = new string[128];
+            // Collects one "1" or "0" per point, DI first then DO.
+            string[] io = new string[DiItemList.Count + DoItemList.Count];
             int i = 0;
             foreach (NotifiableIoItem item in DiItemList)
             {
