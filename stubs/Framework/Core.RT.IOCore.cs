@@ -1,6 +1,5 @@
 // Stand-in for the external equipment framework (Aitex.Core.RT.IOCore): the IO map. Each point is one
 // index in its source's buffer (a source is one IO provider, e.g. System.dio000).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using MECF.Framework.RT.Core.IoProviders;
