@@ -75,15 +75,6 @@ namespace Aitex.Core.RT.Device
             }
         }
 
-        internal static void Clear()
-        {
-            lock (_devices)
-            {
-                _devices.Clear();
-                _byName.Clear();
-            }
-        }
-
         /// <summary>Lets a device offer an operation that DEVICE.Do can reach.</summary>
         internal static void Register(string operation, Action<object[]> action)
         {
