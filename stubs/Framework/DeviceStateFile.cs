@@ -1,10 +1,11 @@
 // Stand-in support: the device-state file that plays the hardware's inputs on this machine.
-// Config/DeviceState.txt holds "key=value" lines ('#' starts a comment): DI point names with 1 or 0
-// for the IO cards, and carrier IDs by reader name. The file is read again whenever it changes, so
-// a user can change an input (place a cassette) while the runtime runs.
+// Config/DeviceState.txt holds "key=value" lines ('#' starts a comment): DI point names with 1 or 0, or
+// with the DO point the input follows, for the IO cards, and carrier IDs by reader name. The file is read
+// again whenever it changes, so a user can change an input (place a cassette) while the runtime runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Aitex.Core.RT.IOCore;
 
 namespace Aitex.Core.RT.Device
 {
@@ -28,6 +29,9 @@ namespace Aitex.Core.RT.Device
         public static bool GetBool(string key)
         {
             string value = Get(key);
+            // An input wired to an output (DI_x=DO_y) reads what the output was last set to.
+            if (value != null && IO.DO.TryGetValue(value, out DOAccessor output))
+                return output.Value;
             return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
         }
 

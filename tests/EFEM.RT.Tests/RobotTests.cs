@@ -10,7 +10,7 @@ namespace EFEM.RT.Tests
 {
     /// <summary>
     /// The robot and transfer jobs as a host runs them. The system is initialised, P3 (the Hirata
-    /// port, mapped 1..24 full, 25 empty) opened and BF1 mapped once for the class; P3 is closed
+    /// port, mapped 1..24 full, 25 empty) opened, BF1 mapped and the load lock ATM door opened once for the class; P3 is closed
     /// after it. Each test leaves the blades, the aligner, load locks, buffer and P3's slots as it
     /// found them.
     /// </summary>
@@ -26,6 +26,7 @@ namespace EFEM.RT.Tests
                     Assert.Equal("INF:INIT", Run(host, "MOV:INIT", 60000));
                     Assert.Equal("INF:OPEN/P3", Run(host, "MOV:OPEN/P3"));
                     Assert.Equal("INF:WAFSH/BF1", Run(host, "MOV:WAFSH/BF1"));
+                    Assert.Equal("ACK:USDEFINE/LLA/AtmDoor/1", host.Command("SET:USDEFINE/LLA/AtmDoor/1"));
                 }
                 // A buffer mapped before answers WAFSH at once (WafshTask waits on CheckAcked(9), a
                 // message no one posts), while the robot maps it again.
@@ -130,6 +131,22 @@ namespace EFEM.RT.Tests
                 Assert.Equal("100000", Track(host));
                 Done(host, $"MOV:UNLOAD/{station}/ARM1");
                 Assert.Equal("000000", Track(host));
+            }
+        }
+
+        /// <summary>SET:USDEFINE drives the load lock doors; the robot reaches a load lock only through an open ATM door.</summary>
+        [Fact]
+        public void UserDefineDoorsGateTheLoadLock()
+        {
+            using (var host = new HostClient().Handshake())
+            {
+                Assert.Equal("ACK:USDEFINE/LLB/AtmDoor/0", host.Command("SET:USDEFINE/LLB/AtmDoor/0"));
+                Assert.Equal("EVT:SIGSTAT/System/00000000/00000000", host.ReadUntil("EVT:SIGSTAT/System/"));
+                Assert.StartsWith("ABS:LOAD/LLA/ARM1|ERROR/", Run(host, "MOV:LOAD/LLA/ARM1"));
+                Assert.Equal("ACK:ERROR/CLEAR/ALL", host.Command("SET:ERROR/CLEAR/ALL"));
+                Assert.Equal("ACK:USDEFINE/LLA/AtmDoor/1", host.Command("SET:USDEFINE/LLA/AtmDoor/1"));
+                Assert.Equal("EVT:SIGSTAT/System/00000010/00000000", host.ReadUntil("EVT:SIGSTAT/System/"));
+                Done(host, "MOV:LOAD/LLA/ARM1", "MOV:UNLOAD/LLA/ARM1");
             }
         }
 

@@ -8,6 +8,7 @@ using Aitex.Core.RT.DataCenter;
 using Aitex.Core.RT.Device;
 using Aitex.Core.RT.Device.Unit;
 using Aitex.Core.RT.Event;
+using Aitex.Core.RT.IOCore;
 using Aitex.Core.RT.Log;
 using Aitex.Core.RT.OperationCenter;
 using Aitex.Core.RT.SCCore;
@@ -218,6 +219,15 @@ namespace EFEM.RT.Devices
         }
 
 
+        // The load lock doors are driven through one set of IO points (LoadLockDevice keeps the
+        // door accessors static, so every load lock shares them).
+        private LoadLockDevice NewStationDoorLoadLock(string name, IoSensor sensorDoorOpen, IoSensor sensorArmExtendEnable)
+        {
+            return new LoadLockDevice("System", name, 1, sensorDoorOpen, sensorArmExtendEnable, IO.DO["DO_LLAtmDoorOpen"], IO.DO["DO_LLAtmDoorClose"],
+                IO.DI["DI_LLAtmDoorOpened"], IO.DI["DI_LLAtmDoorClosed"], IO.DO["DO_LLVtmDoorOpen"], IO.DO["DO_LLVtmDoorClose"],
+                IO.DI["DI_LLVtmDoorOpened"], IO.DI["DI_LLVtmDoorClosed"]);
+        }
+
         public override bool Initialize()
         {
             // Every public field of DeviceModel is filled by name from the device configuration
@@ -358,12 +368,14 @@ namespace EFEM.RT.Devices
             // second, so the array order must match LL1 and LL2.
             if (!PMAIsDisable)
             {
-                LoadLockDevice PM1LL = new LoadLockDevice("System", _llNames[0], 1, LL_PMA_Sensor[0], LL_PMA_Sensor_1[0], IOTrigger_PMA[0], IOTrigger_PMA_1[0]);
+                LoadLockDevice PM1LL = LoadLockDoorControlByStation ? NewStationDoorLoadLock(_llNames[0], LL_PMA_Sensor[0], LL_PMA_Sensor_1[0])
+                    : new LoadLockDevice("System", _llNames[0], 1, LL_PMA_Sensor[0], LL_PMA_Sensor_1[0], IOTrigger_PMA[0], IOTrigger_PMA_1[0]);
                 AddCustomDevice(PM1LL, "LoadLockDevice", PM1LL.GetType());
             }
             if (!PMBIsDisable)
             {
-                LoadLockDevice PM2LL = new LoadLockDevice("System", _llNames[1], 1, LL_PMA_Sensor[1], LL_PMA_Sensor_1[1],IOTrigger_PMA[1], IOTrigger_PMA_1[1]);
+                LoadLockDevice PM2LL = LoadLockDoorControlByStation ? NewStationDoorLoadLock(_llNames[1], LL_PMA_Sensor[1], LL_PMA_Sensor_1[1])
+                    : new LoadLockDevice("System", _llNames[1], 1, LL_PMA_Sensor[1], LL_PMA_Sensor_1[1],IOTrigger_PMA[1], IOTrigger_PMA_1[1]);
                 AddCustomDevice(PM2LL, "LoadLockDevice", PM2LL.GetType());
             }
             // The single "Buffer" station uses Buffer1's slot count and the first interlock
