@@ -230,6 +230,20 @@ namespace EFEM.RT.Tests
         }
 
         [Fact]
+        public void TransferRequestSwitchesTheE84HandOff()
+        {
+            using (var host = Host())
+            {
+                Assert.Equal("INF:LOCK/P2", Run(host, "MOV:LOCK/P2"));
+                Assert.Equal("INF:TRANSREQ/P2/True", Run(host, "SET:TRANSREQ/P2/True"));
+                Assert.Equal(0x40000000u, Word(SigStat(host, "P2"), 1) & 0x40000000); // HO_AVBL
+                Assert.Equal("INF:TRANSREQ/P2/False", Run(host, "SET:TRANSREQ/P2/False"));
+                Assert.Equal(0u, Word(SigStat(host, "P2"), 1) & 0x40000000);
+                Assert.Equal("INF:UNLOCK/P2", Run(host, "MOV:UNLOCK/P2"));
+            }
+        }
+
+        [Fact]
         public void SigoutSetsThePortLamp()
         {
             using (var host = Host())
@@ -385,8 +399,15 @@ namespace EFEM.RT.Tests
                 Assert.True(Until(() => Port("LP3").CarrierId == op + "-LP3"));
             }
             Assert.True(OP.DoOperation("Write", "LP3", "RFID-LP3"));
-            // ReadFoupID posts a message the port entity has no transition for.
-            Assert.True(OP.DoOperation("ReadFoupID", ModuleName.LP3));
+        }
+
+        [Fact]
+        public void ReadFoupIdReadsThroughThePortEntity()
+        {
+            RouteIdle();
+            Assert.True(OP.DoOperation("SetManualScanCode", "LP1", "BY-HAND"));
+            Assert.True(OP.DoOperation("ReadFoupID", ModuleName.LP1));
+            Assert.True(Until(() => Port("LP1").CarrierId == "CST-LP1"));
         }
 
         // --- rules the port jobs rest on ---
@@ -412,7 +433,7 @@ namespace EFEM.RT.Tests
         {
             using (var host = Host())
                 foreach (string command in new[] { "MOV:LOCK/ROB", "MOV:UNLOCK/ROB", "GET:CSTID/ROB", "SET:CSTID/ROB/X",
-                    "SET:MODE/ROB", "SET:SIGOUT/ROB/LOAD/ON", "GET:SIGSTAT/P4", "MOV:HOME/X" })
+                    "SET:MODE/ROB", "SET:SIGOUT/ROB/LOAD/ON", "SET:TRANSREQ/ROB/True", "GET:SIGSTAT/P4", "MOV:HOME/X" })
                     Assert.EndsWith("|PARAM_NG", host.Command(command));
         }
 

@@ -151,10 +151,29 @@ namespace EFEM.RT.Tests
         }
 
         [Fact]
-        public void GotoAndChangeEndWhenTheRobotIsReady()
+        public void GotoEndsWhenTheRobotIsReady()
         {
             using (var host = new HostClient().Handshake())
-                Done(host, "MOV:GOTO/P301/ARM1", "MOV:CHANGE/P301/ARM1/ARM2");
+                Done(host, "MOV:GOTO/P301/ARM1");
+        }
+
+        /// <summary>The pick arm takes the slot's wafer, the place arm's wafer goes in; a robot fault ends in ABS.</summary>
+        [Fact]
+        public void ChangeExchangesTheSlotsWaferWithThePlaceArms()
+        {
+            using (var host = new HostClient().Handshake())
+            {
+                Done(host, "MOV:LOAD/P302/ARM2");
+                string inSlot = Wafers.GetWaferID(ModuleName.LP3, 0), onArm = Wafers.GetWaferID(ModuleName.Robot, 0);
+                Done(host, "MOV:CHANGE/P301/ARM1/ARM2");
+                Assert.Equal("100000", Track(host));
+                Assert.Equal(inSlot, Wafers.GetWaferID(ModuleName.Robot, 1));
+                Assert.Equal(onArm, Wafers.GetWaferID(ModuleName.LP3, 0));
+                Assert.StartsWith("ABS:CHANGE/P302/ARM2/ARM1|ERROR/", Run(host, "MOV:CHANGE/P302/ARM2/ARM1")); // slot 2 is empty
+                Assert.Equal("ACK:ERROR/CLEAR/ROB", host.Command("SET:ERROR/CLEAR/ROB"));
+                Assert.Equal("ACK:ERROR/CLEAR/ALL", host.Command("SET:ERROR/CLEAR/ALL"));
+                Done(host, "MOV:UNLOAD/P302/ARM1");
+            }
         }
 
         [Fact]

@@ -86,13 +86,6 @@ namespace EFEM.RT.Tests
         }
 
         [Fact]
-        public void TransferRequestRefusesLoadPorts()
-        {
-            using (var host = new HostClient().Handshake())
-                Assert.Equal("CAN:TRANSREQ/P1|PARAM_NG", host.Command("SET:TRANSREQ/P1"));
-        }
-
-        [Fact]
         public void ThicknessIsSetAndReadPerPort()
         {
             var lp2 = Singleton<EntityFactory>.Instance.GetEntity("LP2");

@@ -1,11 +1,13 @@
 using EFEM.RT.Modules;
 using EFEM.RT.Routines.LP;
+using Aitex.Core.RT.Device;
 using Aitex.Core.RT.Event;
 using Aitex.Core.RT.Fsm;
 using Aitex.Core.RT.OperationCenter;
 using Aitex.Core.RT.Routine;
 using Aitex.Core.Util;
 using MECF.Framework.Common.Equipment;
+using MECF.Framework.RT.EquipmentLibrary.HardwareUnits.LoadPorts.LoadPortBase;
 using System;
 
 namespace EFEM.RT.Devices
@@ -47,7 +49,7 @@ namespace EFEM.RT.Devices
         /// </summary>
         public bool IsIdle { get { return fsm.State == (long)STATE.IDLE; } }
         /// <summary>
-        /// Running means any busy state: HOME, LOAD, UNLOAD or ReadAndLoad.
+        /// Running means any busy state: HOME, LOAD, UNLOAD, READ or ReadAndLoad.
         /// </summary>
         public bool IsRunning { get { return fsm.State != (long)STATE.INIT && fsm.State != (long)STATE.IDLE && fsm.State != (long)STATE.ERROR; } }
         public int FsmState => fsm.State;
@@ -101,6 +103,9 @@ namespace EFEM.RT.Devices
 
             Transition(STATE.IDLE, MSG.Unload, fStartUnload, STATE.UNLOAD);
             Transition(STATE.UNLOAD, FSM_MSG.TIMER, fUnload, STATE.IDLE);
+
+            Transition(STATE.IDLE, MSG.ReadRFID, fStartRead, STATE.READ);
+            Transition(STATE.READ, FSM_MSG.TIMER, fRead, STATE.IDLE);
 
             Transition(STATE.IDLE, MSG.ReadAndLoad, fStartReadAndLoad, STATE.ReadAndLoad);
             Transition(STATE.ReadAndLoad, FSM_MSG.TIMER, fReadAndLoad, STATE.IDLE);
@@ -337,6 +342,15 @@ namespace EFEM.RT.Devices
                 return false;
             }
             return false;
+        }
+
+        private bool fStartRead(params object[] objs)
+        {
+            return OP.DoOperation("ReadCarrierId", _chamber.ToString());
+        }
+        private bool fRead(params object[] objs)
+        {
+            return !DEVICE.GetDevice<LoadPortBaseDevice>(_chamber.ToString()).IsBusy;
         }
 
         private bool fInit(params object[] objs)

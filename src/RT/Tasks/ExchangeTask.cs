@@ -18,7 +18,7 @@ namespace EFEM.RT.Tasks
 {
     /// <summary>
     /// Command task for the robot exchange: Execute validates the target, both arms and the robot's
-    /// state, and Monitor polls until the robot is ready or in error.
+    /// state and starts the swap, and Monitor polls until the robot is ready or in error.
     /// </summary>
     public class ExchangeTask : RobotImp, ITask
     {
@@ -117,9 +117,10 @@ namespace EFEM.RT.Tasks
 
    
 
-            // No motion is started here, so after a successful Execute the Monitor completes as
-            // soon as the robot reports ready.
+            // The robot takes the wafer at the target with the pick arm and puts the other arm's
+            // wafer in its place; the Monitor completes when the robot is ready again.
             var robotDevice = DEVICE.GetDevice<RobotBaseDevice>(robotName);
+            robotDevice.Swap(pickArm, targetModule.ToString(), index - 1);
 
             return true;
         }

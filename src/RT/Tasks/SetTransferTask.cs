@@ -19,9 +19,7 @@ namespace EFEM.RT.Tasks
         {
             string moduleName = Args2Unit(args.Length > 0 ? args[0] : string.Empty);
             IServerModule module = GetEntity(moduleName);
-            // This check rejects load-port modules, the opposite of the other load-port tasks.
-            // Only non-load-port entities pass it.
-            if (module == null || (module is LoadPortServerModule))
+            if (module == null || !(module is LoadPortServerModule))
             {
                 result = PARAM_NG;
                 return false;
@@ -63,9 +61,8 @@ namespace EFEM.RT.Tasks
                 return false;
             }
 
-            // args[0] is parsed as a bool here, even though it was used above as the module name.
             // Text other than "True" or "False" throws a FormatException.
-            if (bool.Parse(args[0]))
+            if (bool.Parse(args[1]))
                 return _plc.SetAMHS(out result);
             return _plc.SetManual(out result);
         }
