@@ -30,7 +30,7 @@ namespace EfemRT.Devices
             string desc = nodeParameter.GetAttribute("description");
             // For dio cards the port count comes from the configuration, not from the device, and
             // the description selects the device.
-            int port = int.Parse(nodeParameter.GetAttribute("port"));
+            int port = _type == "dio" ? int.Parse(nodeParameter.GetAttribute("port")) : 0;
 
             if (_type == "di")
             {
