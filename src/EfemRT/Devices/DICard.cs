@@ -66,6 +66,7 @@ namespace EfemRT.Devices
                 return false;
 
             ErrorCode err = ErrorCode.Success;
+            bool readFailed = false;
             for (int i = 0; i < this._portCount; i++)
             {
                 for (int j = 0; j < 8; j++)
@@ -74,6 +75,7 @@ namespace EfemRT.Devices
                     err = _ctrl.ReadBit(i, j, out state);
                     this._buff[i * 8 + j] = state;
                     _trigError.CLK = (err != ErrorCode.Success);
+                    readFailed |= (err != ErrorCode.Success);
                     if (_trigError.Q)
                     {                       
                         LOG.Write(string.Format("{0} : {1} read error: {2}", this.Name, this._deviceNumber, err));
@@ -82,8 +84,8 @@ namespace EfemRT.Devices
                 }
             }
 
-            // Fails if any error has been seen since the trigger latched.
-            if (_trigError.M)
+            // Fails if any bit read failed in this pass.
+            if (readFailed)
                 return false;
 
             return true;
