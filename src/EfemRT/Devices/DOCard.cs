@@ -62,9 +62,14 @@ namespace EfemRT.Devices
                 this._buff[i] = buffer[i];
             }
 
-            // The buffer is passed to the driver as whole port bytes, even though it is filled
-            // from per-bit values.
-            ErrorCode err = _ctrl.Write(0, this._portCount, this._buff);
+            // The per-bit values are packed into whole port bytes before being passed to the driver.
+            byte[] ports = new byte[this._portCount];
+            for (int i = 0; i < this._portCount * 8; i++)
+            {
+                if (this._buff[i] != 0)
+                    ports[i / 8] |= (byte)(1 << (i % 8));
+            }
+            ErrorCode err = _ctrl.Write(0, this._portCount, ports);
             // Logs once when a run of failures starts, but every failed write returns false.
             _trigError.CLK = (err != ErrorCode.Success);
             if (_trigError.Q)
