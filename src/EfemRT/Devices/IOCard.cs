@@ -24,8 +24,7 @@ namespace EfemRT.Devices
 
         #region Constructor
         /// <summary>
-        /// If device selection throws, init stays false, and the description read below may fail on
-        /// a device that was never selected.
+        /// If device selection throws, init stays false, and the card name keeps its default value.
         /// </summary>
         public IOCard(string deviceNum, int port)
         {
@@ -41,7 +40,8 @@ namespace EfemRT.Devices
                 init = false;
             }
 
-            cardName = _diCtrl.SelectedDevice.Description;
+            if (init)
+                cardName = _diCtrl.SelectedDevice.Description;
             this._portCount = port;
             // For example, a port count of 4 gives a 32-byte buffer, one byte per bit.
             this._buff = new byte[this._portCount * 8];
@@ -64,10 +64,14 @@ namespace EfemRT.Devices
             {
                 for (int j = 0; j < 8; j++)
                 {
-                    // Bits beyond the input buffer are skipped, but err keeps the result of the
-                    // last written bit.
+                    // Bits beyond the input buffer are skipped, and err keeps the last failed
+                    // write result.
                     if (i * 8 + j < buffer.Length)
-                   err = _doCtrl.WriteBit(i, j, (byte)buffer[i * 8 + j]);
+                    {
+                        ErrorCode bitErr = _doCtrl.WriteBit(i, j, (byte)buffer[i * 8 + j]);
+                        if (bitErr != ErrorCode.Success)
+                            err = bitErr;
+                    }
                     _trigError.CLK = (err != ErrorCode.Success);
                     if (_trigError.Q)
                     {                       
@@ -103,7 +107,9 @@ namespace EfemRT.Devices
                 for (int j = 0; j < 8; j++)
                 {
                     byte state;
-                    err = _diCtrl.ReadBit(i, j, out state);
+                    ErrorCode bitErr = _diCtrl.ReadBit(i, j, out state);
+                    if (bitErr != ErrorCode.Success)
+                        err = bitErr;
                     this._buff[i * 8 + j] = state;                   
                     _trigError.CLK = (err != ErrorCode.Success);
                     if (_trigError.Q)
