@@ -194,15 +194,21 @@ namespace EfemRT.Devices.LoadPorts.Hirata
 
                 if (_isAsciiMode)
                 {
-                    // Each message is handled before it is removed. If HandleAsciiData throws, the
-                    // same message stays at the head of the queue and is tried again on the next
-                    // tick.
+                    // Each message is removed before it is handled. If HandleAsciiData throws, the
+                    // error is logged and the next message is handled.
                     while (_lstAsciiMsgs.Count > 0)
                     {
                         string msg = _lstAsciiMsgs.First.Value;
 
-                        HandleAsciiData(msg);
                         _lstAsciiMsgs.RemoveFirst();
+                        try
+                        {
+                            HandleAsciiData(msg);
+                        }
+                        catch (Exception ex)
+                        {
+                            LOG.Error("[" + _lpname + "] Failed to handle message:" + msg.Replace("\r", "") + " " + ex.Message);
+                        }
                     }
                 }
             }
@@ -737,10 +743,8 @@ namespace EfemRT.Devices.LoadPorts.Hirata
         /// </summary>
         private void OnStasRead(string command_parameter)
         {
-            // Loaded is cleared on every status read, and nothing in this method sets it again.
-            // After a status query, IsEnableTransferWafer reports false until fCompleteLoad runs.
-            _isLoaded = false;
-
+            // Loaded is cleared only when the status reports the carrier undocked, and nothing in
+            // this method sets it again.
             switch (command_parameter[7])
             {
                 case '0':
@@ -782,6 +786,7 @@ namespace EfemRT.Devices.LoadPorts.Hirata
             {
                 case '0':
                     DockState = FoupDockState.Undocked;
+                    _isLoaded = false;
                     break;
                 case '1':
                     DockState = FoupDockState.Docked;
