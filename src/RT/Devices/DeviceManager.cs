@@ -166,7 +166,7 @@ namespace EFEM.RT.Devices
 
         public bool IsAnyLPIdle()
         {
-            return LpNames.Any(moduleName => DEVICE.GetDevice<LoadPortBaseDevice>(moduleName.ToString()).IsIdle);
+            return LpNames.Any(moduleName => DEVICE.GetDevice<LoadPortBaseDevice>(moduleName.ToString())?.IsIdle == true);
         }
 
         public ModuleName[] GetAllLoadPortName()
