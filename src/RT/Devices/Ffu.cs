@@ -19,6 +19,7 @@ namespace EFEM.RT.Devices
     {
         private static SerialPort _port;
         private readonly object _locker = new object();
+        private readonly StringBuilder _rxBuffer = new StringBuilder();
 
         public Ffu(string module, string name, string station, string port) : base(module, name, name, "")
         {
@@ -134,10 +135,14 @@ namespace EFEM.RT.Devices
                 {
                     if (_port.IsOpen)
                     {
-                        // ReadExisting returns whatever has arrived so far, which may be part of a
-                        // frame. If there are fewer than two tokens, indexing throws and the catch
-                        // below logs it.
-                        var buffer = _port.ReadExisting();
+                        // Received text is collected until a CR ends the frame. If there are fewer
+                        // than two tokens, indexing throws and the catch below logs it.
+                        _rxBuffer.Append(_port.ReadExisting());
+                        var text = _rxBuffer.ToString();
+                        var end = text.IndexOf('\r');
+                        if (end < 0) return;
+                        var buffer = text.Substring(0, end).Trim();
+                        _rxBuffer.Remove(0, end + 1);
                         var buffers = buffer.Split(' ');
 
                         switch (buffers[1])
@@ -298,6 +303,7 @@ namespace EFEM.RT.Devices
                     _port.Open();
                     _port.DiscardInBuffer();
                     _port.DiscardOutBuffer();
+                    _rxBuffer.Clear();
                 }
                 catch (Exception ex)
                 {
