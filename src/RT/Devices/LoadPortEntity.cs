@@ -229,7 +229,7 @@ namespace EFEM.RT.Devices
             return true;
         }
         /// <summary>
-        /// A failed home still goes back to IDLE without posting ERROR, and Running stays false.
+        /// A failed home moves the state to IDLE, and the posted ERROR then moves it to ERROR; Running stays false.
         /// </summary>
         private bool fHome(params object[] objs)
         {
@@ -241,6 +241,7 @@ namespace EFEM.RT.Devices
             }
             else if (Result.FAIL == res)
             {
+                PostMsg(MSG.ERROR);
                 return true;
             }
             return false;
