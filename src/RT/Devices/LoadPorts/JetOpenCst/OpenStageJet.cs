@@ -517,7 +517,7 @@ namespace EFEM.RT.Devices.LoadPorts.JetOpenCst
 
         public override void InformProcessStart()
         {
-            base.InformProcessComplete();
+            base.InformProcessStart();
         }
 
         public override void Reset()
