@@ -679,7 +679,7 @@ namespace EFEM.RT
                 {
                     continue;
                 }
-                if (item.Key.StartsWith("SYS") && !checkSys)
+                if (item.Key.StartsWith("SYS", StringComparison.OrdinalIgnoreCase) && !checkSys)
                 {
                     continue;
                 }
