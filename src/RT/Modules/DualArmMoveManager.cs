@@ -73,7 +73,7 @@ namespace EFEM.RT.Modules
 
         public int TaskCount { get { return tasks.Count; } }
 
-        public bool IsPaused { get { return !_pause; } }
+        public bool IsPaused { get { return _pause; } }
 
         /// <summary>
         /// Queue length when WaferCompleted was last read, or the length set by Start.
@@ -610,9 +610,12 @@ namespace EFEM.RT.Modules
                     curStep = steps.Dequeue();
                 else
                 {
-                    // The return value is ignored. A refused batch yields no steps, and this poll
-                    // then reports completion even if tasks remain queued.
-                    newTask();
+                    // A refused batch yields no steps and is reported as an error.
+                    if (!newTask())
+                    {
+                        NotifyError("Robot", "Robot blade not empty");
+                        return true;
+                    }
 
                     if (steps.Count > 0)
                         curStep = steps.Dequeue();
@@ -678,7 +681,11 @@ namespace EFEM.RT.Modules
                     curStep = steps.Dequeue();
                 else
                 {
-                    newTask();
+                    if (!newTask())
+                    {
+                        NotifyError("Robot", "Robot blade not empty");
+                        return Result.FAIL;
+                    }
 
                     if (steps.Count > 0)
                         curStep = steps.Dequeue();
