@@ -344,17 +344,15 @@ namespace EFEM.RT.Tests
         }
 
         [Fact]
-        public void HomeUnitUnloadsThePort()
+        public void HomeUnitHomesThePort()
         {
             RouteIdle();
-            var lp3 = Port("LP3");
-            Assert.True(Operation("LoadFoup", ModuleName.LP3, "LoadFoupEnd"));
-            Assert.Equal(FoupDockState.Docked, lp3.DockState);
-            Assert.True(OP.DoOperation("HomeUnit", "LP3"));
-            Assert.True(Until(() => lp3.DockState == FoupDockState.Undocked && lp3.IsIdle));
-            Assert.Equal(new string('0', 25), lp3.SlotMap);
+            Assert.True(Operation("HomeUnit", ModuleName.LP3, "HomeStart"));
             using (var host = Host())
-                Assert.Equal("INF:HOME/P3", Run(host, "MOV:HOME/P3"));
+            {
+                Assert.True(Until(() => host.Command("MOV:HOME/P3") == "ACK:HOME/P3")); // BUSY while the port homes
+                Assert.Equal("INF:HOME/P3", host.ReadUntil("INF:HOME/P3"));
+            }
         }
 
         [Fact]

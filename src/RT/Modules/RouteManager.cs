@@ -456,7 +456,8 @@ namespace EFEM.RT.Modules
             if (!arg2)//非感知
             {
                 //只有在Robot运行状态才PauseRobot
-                if (fsm.State == (int)RtState.Cycle || fsm.State == (int)RtState.Transferring || fsm.State == (int)RtState.Place || fsm.State == (int)RtState.Pick)
+                if (fsm.State == (int)RtState.Cycle || fsm.State == (int)RtState.Transferring || fsm.State == (int)RtState.Place || fsm.State == (int)RtState.Pick
+                    || fsm.State == (int)RtState.PickExtend || fsm.State == (int)RtState.PlaceExtend || fsm.State == (int)RtState.Mapping)
                 {
                     DeviceModel.TrigPauseResumetoRobot.SetTrigger(true, out _);
                 }
@@ -484,7 +485,8 @@ namespace EFEM.RT.Modules
                 if (EFemNum != "005")
                 {
                     //只有在Robot运行状态才PauseRobot
-                    if (fsm.State == (int)RtState.Cycle || fsm.State == (int)RtState.Transferring || fsm.State == (int)RtState.Place || fsm.State == (int)RtState.Pick)
+                    if (fsm.State == (int)RtState.Cycle || fsm.State == (int)RtState.Transferring || fsm.State == (int)RtState.Place || fsm.State == (int)RtState.Pick
+                        || fsm.State == (int)RtState.PickExtend || fsm.State == (int)RtState.PlaceExtend || fsm.State == (int)RtState.Mapping)
                     {
                         DeviceModel.TrigPauseResumetoRobot.SetTrigger(true, out _);
                     }
@@ -979,6 +981,7 @@ namespace EFEM.RT.Modules
                         }
 
                     }
+                    SC.SetItemValue($"System.{module}WaferSize", 8);
                     return true;
                 }
                 Singleton<WaferManager>.Instance.UpdateWaferSize(ModuleHelper.Converter(module), 0, WaferSize.Wafer8Inch);
@@ -1200,9 +1203,17 @@ namespace EFEM.RT.Modules
                     destSlot2 = (int)args[10];
                 }
 
-                _taskState[arg1] = Result.RUN;
+                if (fsm.FindTransition(fsm.State, (int)MSG.MoveWafer))
+                {
+                    _taskState[arg1] = Result.RUN;
 
-                PostMsg(MSG.MoveWafer, type, option, hand, source, sourceSlot, dest, destSlot, source2, sourceSlot2, dest2, destSlot2);
+                    PostMsg(MSG.MoveWafer, type, option, hand, source, sourceSlot, dest, destSlot, source2, sourceSlot2, dest2, destSlot2);
+                }
+                else
+                {
+                    _taskState[arg1] = Result.FAIL;
+                    EV.PostMessage(ModuleName.System.ToString(), EventEnum.DefaultMessage, $"{Name} is in {(RtState)fsm.State} state，can not do {MSG.MoveWafer}");
+                }
             }
             else
             {
@@ -1254,10 +1265,8 @@ namespace EFEM.RT.Modules
         /// <returns></returns>
         private bool InvokeHomeUnit(string arg1, object[] arg2)
         {
-            // The argument must name a device that exists, or lp is null and the call throws.
-            LoadPortBaseDevice lp = DEVICE.GetDevice<LoadPortBaseDevice>(arg2[0].ToString());
-            string reason;
-            return lp.Unload(out reason);               
+            // The argument must name the load port module to home.
+            return Post(ModuleHelper.Converter(arg2[0].ToString()), LoadPortEntity.MSG.HOME);
         }
 
         private bool InvokeSetSpeed(string arg1, object[] args)
