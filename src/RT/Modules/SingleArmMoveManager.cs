@@ -27,8 +27,7 @@ namespace EFEM.RT.Modules
         private IRoutine _alignerRoutine;
         private IRoutine _robotRoutine;
         /// <summary>
-        /// Starts true, so nothing runs until Start or Resume clears it. Note that IsPaused returns
-        /// the inverse of this field.
+        /// Starts true, so nothing runs until Start or Resume clears it.
         /// </summary>
         private bool _pause = true;
 
@@ -64,7 +63,7 @@ namespace EFEM.RT.Modules
         {
             get
             {
-                return !_pause;
+                return _pause;
             }
         }
 
@@ -288,7 +287,7 @@ namespace EFEM.RT.Modules
                             return Result.FAIL;
                         }
                         _robotRoutine = nextRoutine;
-                        return _robotRoutine.Monitor();
+                        return Result.RUN;
                     }
                     return Result.RUN;
                 }
@@ -317,7 +316,7 @@ namespace EFEM.RT.Modules
                             return Result.FAIL;
                         }
                         _robotRoutine = nextRoutine;
-                        return _robotRoutine.Monitor();
+                        return Result.RUN;
                     }
                     return Result.RUN;
                 }
