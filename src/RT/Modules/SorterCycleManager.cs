@@ -325,7 +325,7 @@ namespace EFEM.RT.Modules
                 // method returns RUN and lets the load routines finish on later ticks.
                 if (m_soucelp.DockState == FoupDockState.UnDock || m_destlp.DockState == FoupDockState.UnDock)
                 {
-                    if (m_soucelp.DockState == FoupDockState.UnDock && m_destlp.IsMapWaferByLoadPort)
+                    if (m_soucelp.DockState == FoupDockState.UnDock && m_soucelp.IsMapWaferByLoadPort)
                     {
                         m_sourceLoadRoutine.Chamber = _originStation;
                         if (m_sourceLoadRoutine.Start(new object[] { _originStation }) == Result.FAIL)
@@ -602,7 +602,7 @@ namespace EFEM.RT.Modules
                     }
                     if (ModuleHelper.IsLoadLock(m_pickRoutine.Source))
                     {
-                        LoadPortBaseDevice ll = DEVICE.GetDevice<LoadPortBaseDevice>(m_pickRoutine.Source.ToString());
+                        LoadLockDevice ll = DEVICE.GetDevice<LoadLockDevice>(m_pickRoutine.Source.ToString());
                         if (ll.IsEnableTransferWafer(out reason)) return m_pickRoutine.Start();
                     }
                     if (ModuleHelper.IsBuffer(m_pickRoutine.Source))
@@ -649,7 +649,7 @@ namespace EFEM.RT.Modules
                 }
                 if (ModuleHelper.IsLoadLock(m_placeRoutine.Station))
                 {
-                    LoadPortBaseDevice ll = DEVICE.GetDevice<LoadPortBaseDevice>(m_placeRoutine.Station.ToString());
+                    LoadLockDevice ll = DEVICE.GetDevice<LoadLockDevice>(m_placeRoutine.Station.ToString());
                     if (ll.IsEnableTransferWafer(out reason)) return m_placeRoutine.Start();
                 }
                 if (ModuleHelper.IsBuffer(m_placeRoutine.Station))
