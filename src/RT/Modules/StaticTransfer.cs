@@ -245,16 +245,16 @@ namespace EFEM.RT.Modules
                                 {
                                     placeRoutine[2].Station = targetModule2;
                                     placeRoutine[2].Slot = targetSlot2;
-                                    // The blade is chosen from the source slot, so it matches the
-                                    // blade that picked the wafer. sourceSlot2 of 0 gives Hand.B.
-                                    placeRoutine[2].Blade = (sourceSlot2 == 0) ? Hand.B : Hand.A;
+                                    // The blade is chosen from the robot-side target slot, so the
+                                    // other blade places. targetSlot of 0 gives Hand.B.
+                                    placeRoutine[2].Blade = (targetSlot == 0) ? Hand.B : Hand.A;
                                     steps.Enqueue(placeRoutine[2]);
                                 }
                                 else
                                 {
                                     placeRoutine[1].Station = targetModule;
                                     placeRoutine[1].Slot = targetSlot;
-                                    placeRoutine[1].Blade = (sourceSlot == 0) ? Hand.B : Hand.A;
+                                    placeRoutine[1].Blade = (targetSlot2 == 0) ? Hand.B : Hand.A;
                                     steps.Enqueue(placeRoutine[1]);
                                 }
                             }
@@ -344,6 +344,9 @@ namespace EFEM.RT.Modules
                 placeRoutine[1].Slot = targetSlot;
                 placeRoutine[1].Blade = Hand.B;
                 steps.Enqueue(placeRoutine[1]);
+
+                // Blade B reserves three slots; move to the last of them.
+                targetSlot += 2;
             }
 
             // Returning the aligner wafer uses blade A. This is only possible after any blade A
