@@ -488,14 +488,14 @@ namespace EFEM.RT.Modules
                         }
                     }
 
-                    // This block always starts from the cassette slot i, even when an earlier stop
-                    // was already set, and moves target to LaserMarkBuffer3.
+                    // This block chains from slot 0 of an earlier stop if one was set, otherwise
+                    // starts from the cassette slot i, and moves target to LaserMarkBuffer3.
                     if ((passThrough & MoveOption.LaserMarkBuffer3) == MoveOption.LaserMarkBuffer3)
                     {
-                        target = ModuleName.LaserMarkBuffer3;
                         Move a = new Move();
-                        a.SourceStaion = (int)source;
-                        a.SourceSlot = i;
+                        a.SourceStaion = target.HasValue ? (int)target : (int)source;
+                        a.SourceSlot = target.HasValue ? 0 : i;
+                        target = ModuleName.LaserMarkBuffer3;
                         a.DestStaion = (int)target;
                         a.DestSlot = 0;
                         a.option = (int)passThrough;
@@ -806,7 +806,7 @@ namespace EFEM.RT.Modules
                 option |= SC.GetValue<int>("OcrReader.DefaultReader") == 1 ? (int)MoveOption.ReaderA : (int)MoveOption.ReaderB;
 
             // get source, dest slot infomation
-            SCConfigItem pitch = SC.ContainsItem("OcrReader.DefaultReader") ? SC.GetConfigItem("LoadPort.LoadPort2Pitch") : null;
+            SCConfigItem pitch = SC.ContainsItem("LoadPort.LoadPort2Pitch") ? SC.GetConfigItem("LoadPort.LoadPort2Pitch") : null;
             if (pitch == null || pitch.IntValue == 10)
             {
                 // A move is made only when slot i is full at the source and slot i is empty at the
@@ -1037,7 +1037,7 @@ namespace EFEM.RT.Modules
                 option |= SC.GetValue<int>("OcrReader.DefaultReader") == 1 ? (int)MoveOption.ReaderA : (int)MoveOption.ReaderB;
 
             // get source, dest slot infomation
-            SCConfigItem pitch = SC.ContainsItem("OcrReader.DefaultReader") ? SC.GetConfigItem("LoadPort.LoadPort2Pitch") : null;
+            SCConfigItem pitch = SC.ContainsItem("LoadPort.LoadPort2Pitch") ? SC.GetConfigItem("LoadPort.LoadPort2Pitch") : null;
             if (pitch == null || pitch.IntValue == 10)
             {
                 if (ModuleHelper.IsLoadPort(source) && ModuleHelper.IsLoadPort(dest))
