@@ -20,7 +20,7 @@ namespace EFEM.RT
             // is installed.
             var dev = GetEntity(device);
 
-            if (!dev.Busy)
+            if (dev == null || !dev.Busy)
             {
                 reason = ("NOTINMOTION");
                 return false;
