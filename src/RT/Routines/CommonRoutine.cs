@@ -672,9 +672,14 @@ namespace EFEM.RT.Routines
                         return false;
                     }
                 }
+                catch (RoutineBreakException)
+                {
+                    throw;
+                }
                 catch (Exception err)
                 {
                     Aitex.Core.RT.Log.LOG.Write(err);
+                    return false;
                 }
 
                 Aitex.Core.RT.Log.LOG.Write("Check Blade Wafer Is Exist");
