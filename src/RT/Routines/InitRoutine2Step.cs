@@ -133,7 +133,7 @@ namespace EFEM.RT.Routines
 						CooingbufferHome((int)Home.Coolingbuffer1Home, buffer1, "Cooling buffer1 moving down", _timeoutBuffer, Notify, Stop);
 
 					if (!SC.GetValue<bool>("System.CoolingBuffer2Disable"))
-						CooingbufferHome((int)Home.Coolingbuffer2Home, buffer1, "Cooling buffer2 moving down", _timeoutBuffer, Notify, Stop);
+						CooingbufferHome((int)Home.Coolingbuffer2Home, buffer2, "Cooling buffer2 moving down", _timeoutBuffer, Notify, Stop);
 				}
 				// The load-lock doors are closed before any load port moves. When the station does
 				// not control them, this is skipped.
