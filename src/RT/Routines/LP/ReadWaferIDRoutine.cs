@@ -69,12 +69,12 @@ namespace EFEM.RT.Routines.LP
 
                 LoadJob((int)Step.LoadJob, "WIDReader Load option job", JobName, _timeoutReadID, Notify, Stop);
 
-                // Reuses the Offline step id, so this step shares its id with the earlier Offline
+                // Uses its own Online step id, separate from the earlier Offline
                 // call.
-                Online((int)Step.Offline, "WIDReader Online", _timeoutReadID, Notify, Stop);
+                Online((int)Step.Online, "WIDReader Online", _timeoutReadID, Notify, Stop);
 
-                // Reuses the first read's step id; it runs under the same id as the first read.
-                ReadWaferID((int)Step.ReaderWaferID, "Read wafer ID", _timeoutReadID, Notify, Stop);
+                // Uses the TryRead step id; it runs under a different id from the first read.
+                ReadWaferID((int)Step.TryRead, "Read wafer ID", _timeoutReadID, Notify, Stop);
             }
             catch (RoutineBreakException)
             {
