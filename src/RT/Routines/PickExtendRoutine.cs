@@ -275,7 +275,7 @@ namespace EFEM.RT.Routines
                         }
                         else
                         {
-                            hasWafer = Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.Process);
+                            hasWafer &= Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.Process);
                         }
 
                         // Robot record slots for Blade2 start at (int)blade and run for
@@ -297,7 +297,7 @@ namespace EFEM.RT.Routines
 
                         if (ModuleHelper.IsBuffer(chamber))
                         {
-                            hasWafer = CheckSeneorHasWafer(chamber, slot + i);
+                            hasWafer &= CheckSeneorHasWafer(chamber, slot + i);
                             if (!hasWafer)
                             {
                                 EV.PostWarningLog(chamber.ToString(), "Can not pick wafer from buffer, Buffer slot has no wafer.");
@@ -305,8 +305,8 @@ namespace EFEM.RT.Routines
                             }
                         }
                     }
-                    // This test sees only the hasWafer value left by the final loop pass, and only
-                    // when that pass is not a load lock in online mode.
+                    // This test fails when any loop pass found no Process wafer at its source
+                    // slot, unless the source is a load lock in online mode.
                     if (!hasWafer)
                     {
                         EV.PostMessage(ModuleName.System.ToString(), EventEnum.RobotAbortForTargetWafer, string.Format("target {0}{1:D2}", chamber.ToString(), slot + 1));
@@ -322,14 +322,14 @@ namespace EFEM.RT.Routines
                     {
                         if (ModuleHelper.IsLoadLock(chamber) && Singleton<EfemEntity>.Instance.IsOnlineMode)
                         {
-                            // In online mode a load-lock source gets a Process wafer record at the
+                            // In online mode a load-lock source gets a Process wafer record at each
                             // source slot instead of being checked. Later record checks then find
                             // a wafer there.
-                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot, WaferStatus.Process, WaferType.Normal);
+                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot + i, WaferStatus.Process, WaferType.Normal);
                         }
                         else
                         {
-                            hasWafer = Singleton<WaferManager>.Instance.CheckWafer(chamber, slot, WaferStatus.Process);
+                            hasWafer &= Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.Process);
                         }
 
                         bool blackHasWafer = Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, i, WaferStatus.None);
