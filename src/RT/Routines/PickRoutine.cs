@@ -294,18 +294,18 @@ namespace EFEM.RT.Routines
                     for (int i = 0; i < robot.Blade2Slots; i++)
                     {
                         if (ModuleHelper.IsLoadLock(chamber) && Singleton<EfemEntity>.Instance.IsOnlineMode)
-                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot, WaferStatus.Processed, WaferType.Normal);
+                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot + i, WaferStatus.Processed, WaferType.Normal);
                         else if (ModuleHelper.IsBuffer(chamber) && Singleton<EfemEntity>.Instance.IsOnlineMode)
                         {
-                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot, WaferStatus.Processed, WaferType.Normal);
+                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot + i, WaferStatus.Processed, WaferType.Normal);
                             if (chamber.ToString() == "Buffer1")
-                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot, bf1.Size);
+                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot + i, bf1.Size);
                             if (chamber.ToString() == "Buffer2")
-                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot, bf2.Size);
+                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot + i, bf2.Size);
 
                         }
                         else
-                           checkResult = Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.Processed);
+                           checkResult &= Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.Processed);
 
                         // Robot slots for Blade1 start at the enum value of Blade1, so offset i
                         // selects each Blade1 position on the robot record.
@@ -345,18 +345,18 @@ namespace EFEM.RT.Routines
                     for (int i = 0; i < robot.Blade2Slots + 1; i++)
                     {
                         if (ModuleHelper.IsLoadLock(chamber) && Singleton<EfemEntity>.Instance.IsOnlineMode)
-                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot, WaferStatus.Processed, WaferType.Normal);
+                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot + i, WaferStatus.Processed, WaferType.Normal);
                         else if (ModuleHelper.IsBuffer(chamber) && Singleton<EfemEntity>.Instance.IsOnlineMode)
                         {
-                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot, WaferStatus.Processed, WaferType.Normal);
+                            Singleton<WaferManager>.Instance.CreateWafer(chamber, slot + i, WaferStatus.Processed, WaferType.Normal);
                             if (chamber.ToString() == "Buffer1")
-                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot, bf1.Size);
+                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot + i, bf1.Size);
                             if (chamber.ToString() == "Buffer2")
-                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot, bf2.Size);
+                                Singleton<WaferManager>.Instance.UpdateWaferSize(chamber, slot + i, bf2.Size);
 
                         }
                         else
-                            checkResult = Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.Processed);
+                            checkResult &= Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.Processed);
 
                         // With both blades, loop index i addresses robot slots 0..Blade2Slots
                         // directly, so Blade0's slot and every Blade1 slot must be empty in the
