@@ -323,10 +323,10 @@ namespace EFEM.RT.Routines
                         {
                             if (ModuleHelper.IsLoadLock(chamber) && Singleton<EfemEntity>.Instance.IsOnlineMode)
                             {
-                                Singleton<WaferManager>.Instance.CreateWafer(chamber, slot, WaferStatus.InProcess, WaferType.Normal);
+                                Singleton<WaferManager>.Instance.CreateWafer(chamber, slot + i, WaferStatus.InProcess, WaferType.Normal);
                             }
                             else
-                                result = Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.InProcess);
+                                result &= Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.InProcess);
                             if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, (int)blade + i, WaferStatus.NoWafer))
                             {
                                 EV.PostMessage(ModuleName.System.ToString(), EventEnum.WaferPresentOnBlade);
@@ -351,8 +351,8 @@ namespace EFEM.RT.Routines
                                 }
                             }
                         }
-                        // result keeps only the last source check, so the absent-in-source message
-                        // depends on the final slot only; a failed blade or buffer check returns
+                        // result combines the source checks of all slots, so any absent source slot
+                        // gives the absent-in-source message; a failed blade or buffer check returns
                         // before this point.
                         if (!result)
                         {
@@ -369,10 +369,10 @@ namespace EFEM.RT.Routines
                         {
                             if (ModuleHelper.IsLoadLock(chamber) && Singleton<EfemEntity>.Instance.IsOnlineMode)
                             {
-                                Singleton<WaferManager>.Instance.CreateWafer(chamber, slot, WaferStatus.InProcess, WaferType.Normal);
+                                Singleton<WaferManager>.Instance.CreateWafer(chamber, slot + i, WaferStatus.InProcess, WaferType.Normal);
                             }
                             else
-                                result = Singleton<WaferManager>.Instance.CheckWafer(chamber, slot, WaferStatus.InProcess);
+                                result &= Singleton<WaferManager>.Instance.CheckWafer(chamber, slot + i, WaferStatus.InProcess);
                             if (!Singleton<WaferManager>.Instance.CheckWafer(ModuleName.Robot, i, WaferStatus.NoWafer))
                             {
                                 EV.PostMessage(ModuleName.System.ToString(), EventEnum.WaferPresentOnBlade);
