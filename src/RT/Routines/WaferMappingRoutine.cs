@@ -94,6 +94,12 @@ namespace EFEM.RT.Routines
                 return Result.FAIL;
             }
             Source = moduleName;
+
+            if (!ModuleHelper.IsLoadPort(Source) && Singleton<DeviceDefineManager>.Instance.GetValue<bool>("WAFSHEnable") != false)
+            {
+                LOG.Write("Start map wafer source is not a load port");
+                return Result.FAIL;
+            }
             
             if (ModuleHelper.IsLoadPort(Source))
             {
@@ -126,8 +132,8 @@ namespace EFEM.RT.Routines
         {
             try
             {
-                // A non-load-port Source skips the readiness check. With WAFSHEnable set, however,
-                // the load-port query still dereferences _lp.
+                // A non-load-port Source skips the readiness check. With WAFSHEnable set, Start
+                // rejects such a Source, since the load-port query dereferences _lp.
                 if (ModuleHelper.IsLoadPort(Source))
                     CheckLoadPortReady((int)Mapping.CheckLoadPortReadyMap, _lp);
 
