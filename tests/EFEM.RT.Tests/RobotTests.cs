@@ -235,8 +235,8 @@ namespace EFEM.RT.Tests
                 host.Send("MOV:GOTO/P301/ARM1");
                 host.Send("MOV:HOLD");
                 Assert.Equal("ACK:ABORT", host.Command("MOV:ABORT"));
-                Assert.Equal("INF:ABORT", host.ReadUntil("INF:ABORT"));
                 Assert.Equal("INF:HOLD", host.ReadUntil("INF:HOLD")); // homed
+                Assert.Equal("INF:ABORT", host.ReadUntil("INF:ABORT"));
                 Done(host, "MOV:GOTO/P301/ARM1"); // the hold is lifted
             }
         }

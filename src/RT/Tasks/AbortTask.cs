@@ -46,8 +46,8 @@ namespace EFEM.RT.Tasks
         }
 
         /// <summary>
-        /// Returns false on a robot error, true once the robot is no longer idle, and null while it
-        /// is still idle.
+        /// Returns false on a robot error, true once the robot is idle again, and null while it
+        /// is still busy.
         /// </summary>
         public bool? Monitor(out string result, params string[] args)
         {
@@ -58,7 +58,7 @@ namespace EFEM.RT.Tasks
             {
                 return false;
             }
-            if (!robot.IsIdle)
+            if (robot.IsIdle)
             {
                 return true;
             }
