@@ -13,17 +13,17 @@ namespace EFEM.RT.Tasks
         {
             string unit = "System";
 
-            if (Check<NoReadyPolicy>(unit, out result))
+            if (!Check<NoReadyPolicy>(unit, out result))
                 return false;
-            if (Check<NoInitCompletedPolicy>(unit, out result))
+            if (!Check<NoInitCompletedPolicy>(unit, out result))
                 return false;
-            if (Check<EMSPolicy>(unit, out result))
+            if (!Check<EMSPolicy>(unit, out result))
                 return false;
-            if (Check<ErrorPolicy>(unit, out result))
+            if (!Check<ErrorPolicy>(unit, out result))
                 return false;
-            if (Check<HoldPolicy>(unit, out result))
+            if (!Check<HoldPolicy>(unit, out result))
                 return false;
-            if (Check<MaintenancePolicy>(unit, out result))
+            if (!Check<MaintenancePolicy>(unit, out result))
                 return false;
 
             SystemServerModule m = (SystemServerModule)GetEntity(unit);
