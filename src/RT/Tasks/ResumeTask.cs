@@ -13,19 +13,19 @@ namespace EFEM.RT.Tasks
         {
             string unit = "System";
 
-            if (Check<NoReadyPolicy>(unit, out result))
+            if (!Check<NoReadyPolicy>(unit, out result))
                 return false;
-            if (Check<VacPolicy>(unit, out result))
+            if (!Check<VacPolicy>(unit, out result))
                 return false;
-            if (Check<EMSPolicy>(unit, out result))
+            if (!Check<EMSPolicy>(unit, out result))
                 return false;
-            if (Check<ErrorPolicy>(unit, out result))
+            if (!Check<ErrorPolicy>(unit, out result))
                 return false;
-            if (Check<NoHoldPolicy>(unit, out result))
+            if (!Check<NoHoldPolicy>(unit, out result))
                 return false;
-            if (Check<MaintenancePolicy>(unit, out result))
+            if (!Check<MaintenancePolicy>(unit, out result))
                 return false;
-            if (Check<PowerDownPolicy>(unit, out result))
+            if (!Check<PowerDownPolicy>(unit, out result))
                 return false;
 
             // The System entity is cast to SystemServerModule, so it must be of that type.
