@@ -272,13 +272,10 @@ namespace EFEM.RT.Tests
         }
 
         [Fact]
-        public void ClampGripsAndReleasesOneArmNotBoth()
+        public void ClampGripsAndReleasesOneArmOrBoth()
         {
             using (var host = new HostClient().Handshake())
-            {
-                Done(host, "SET:CLAMP/ARM1/ON", "SET:CLAMP/ARM2/OFF");
-                Assert.Equal("ABS:CLAMP/ARM3/ON|ERROR/PARAM_NG/", Run(host, "SET:CLAMP/ARM3/ON"));
-            }
+                Done(host, "SET:CLAMP/ARM1/ON", "SET:CLAMP/ARM2/OFF", "SET:CLAMP/ARM3/ON");
         }
 
         [Theory]

@@ -22,7 +22,7 @@ namespace EFEM.RT.Tasks
         public bool Execute(out string result, params string[] args)
         {
             // The arm parsed here is only used in this method. Monitor parses args[0] again and
-            // rejects BOTH there, although Execute accepts it.
+            // accepts the same arms as Execute.
             Hand hand = Hand.ARM2;
             if (!ParseMoveArm(args[0], out hand))
             {
@@ -75,9 +75,9 @@ namespace EFEM.RT.Tasks
                 string unit = ModuleName.Robot.ToString();
 
                 Hand hand = Hand.ARM2;
-                // BOTH is rejected when monitoring, even though Execute accepted it for grip or
+                // BOTH is accepted when monitoring, as Execute accepted it for grip or
                 // release.
-                if (!ParseMoveArm(args[0], out hand) || hand == Hand.BOTH)
+                if (!ParseMoveArm(args[0], out hand))
                 {
                     result = PARAM_NG;
                     return false;
