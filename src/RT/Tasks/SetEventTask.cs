@@ -22,6 +22,11 @@ namespace EFEM.RT.Tasks
         public bool Execute(out string result, params string[] args)
         {
             string moduleName = "System";
+            if (args.Length < 2)
+            {
+                result = PARAM_NG;
+                return false;
+            }
             Efem.Protocol.EfemEventType eventType;
             if (!Enum.TryParse<Efem.Protocol.EfemEventType>(args[0], out eventType))
             {
