@@ -24,9 +24,9 @@ namespace EFEM.RT.Tasks
         {
             result = string.Empty;
 
-            // Door commands also read args[2], so a two-element "LL" command fails with an index
-            // error rather than PARAM_NG.
-            if (args.Length < 2)
+            // Door commands also read args[2], so a two-element "LL" door command also gets
+            // PARAM_NG.
+            if (args.Length < 2 || (args.Length < 3 && args[0].StartsWith("LL") && (args[1] == "AtmDoor" || args[1] == "VtmDoor")))
             {
                 result = PARAM_NG;
                 return false;
