@@ -1221,7 +1221,8 @@ namespace EFEM.RT.Modules
             }
 
             // Always returns true, even when the check fails. The failure is reported only through
-            // the FAIL entry for this task name and the warning that checkMove posts.
+            // the FAIL entry for this task name and the warning that checkMove or the state check
+            // posts.
             return true;
         }
 
