@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Aitex.Core.RT.SCCore;
 using Aitex.Core.Util;
 using EFEM.RT.Modules;
 using MECF.Framework.Common.Equipment;
@@ -102,7 +103,16 @@ namespace EFEM.RT.Tests
                 Done(host, "MOV:LOAD/P301/ARM3");
                 Assert.Equal("110000", Track(host));
                 Assert.True(Wafers.CheckNoWafer(ModuleName.LP3, 1));
-                Done(host, "MOV:UNLOAD/P301/ARM3");
+                // Thickness identification is off, so an arm's differing thickness type is no bar.
+                SC.SetItemValue("CarrierInfo.UpperThicknessType", "THIN");
+                try
+                {
+                    Done(host, "MOV:UNLOAD/P301/ARM3");
+                }
+                finally
+                {
+                    SC.SetItemValue("CarrierInfo.UpperThicknessType", "THICK");
+                }
                 Assert.Equal("000000", Track(host));
             }
         }

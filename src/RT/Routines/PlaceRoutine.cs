@@ -135,13 +135,13 @@ namespace EFEM.RT.Routines
             {
                 if (IsStopped) return Result.DONE;
                 // The pins are raised before the place so the wafer lands on them. The size comes
-                // from robot slot 0, which is the wafer still on the blade.
+                // from the placing blade's robot slot, the wafer still on the blade.
                 if (ModuleHelper.IsCoolingBuffer(Station) || ModuleHelper.IsAligner(Station))
                 {
                     var cool = GetCoolBuffer(Station);
                     if (cool != null)
                     {
-                        CoolBufferMoveUP((int)Place.CoolBufferMoveUP, GetCoolBuffer(Station), WaferManager.Instance.GetWaferSize(ModuleName.Robot, 0), _timeout, Notify, Stop);
+                        CoolBufferMoveUP((int)Place.CoolBufferMoveUP, GetCoolBuffer(Station), WaferManager.Instance.GetWaferSize(ModuleName.Robot, Blade == Hand.Blade1 ? 0 : 1), _timeout, Notify, Stop);
                         WaitCoolBufferMoveUp((int)Place.WaitCoolBufferMoveUP, GetCoolBuffer(Station), "Wait CoolingBuffer Move Up...", _timeout, Notify, Stop);
                     }
                 }
@@ -367,10 +367,10 @@ namespace EFEM.RT.Routines
                             return false;
                         }
 
-                        // For the double hand the thickness check runs whether or not thickness
+                        // For the double hand, as for one blade, the thickness is checked only when
                         // identification is enabled. Robot slot 0 is taken as the lower arm and
                         // every other slot as the upper arm.
-                        if (ModuleHelper.IsLoadPort(chamber))
+                        if (IsEnableIdentifyThickness && ModuleHelper.IsLoadPort(chamber))
                         {
                             string upperLowerText = i == 0 ? "Lower" : "Upper";
 
