@@ -573,7 +573,7 @@ namespace EFEM.RT.Routines
             int slotNo = 0;
             // A wafer is created at slot 0 only if the sensor exists, its value is false, and no
             // wafer is recorded there yet. In every other case, including a missing sensor, the
-            // delete branch runs.
+            // delete branch runs; a wafer on the sensor keeps the pre-aligner record.
             if (DeviceModel.SensorPreAlignerWaferOn != null && !DeviceModel.SensorPreAlignerWaferOn.Value && Singleton<WaferManager>.Instance.CheckNoWafer(ModuleName.PreAlign, slotNo))
             {
                 Singleton<WaferManager>.Instance.CreateWafer(ModuleName.PreAlign, slotNo,
@@ -582,7 +582,7 @@ namespace EFEM.RT.Routines
             else
             {
                 // Each delete covers slot 0 only (range 0 to 1).
-                if (Singleton<DeviceDefineManager>.Instance.GetValue<bool>("AlignerInstalled").GetValueOrDefault())
+                if (Singleton<DeviceDefineManager>.Instance.GetValue<bool>("AlignerInstalled").GetValueOrDefault() && (DeviceModel.SensorPreAlignerWaferOn == null || DeviceModel.SensorPreAlignerWaferOn.Value))
                     Singleton<WaferManager>.Instance.DeleteWafer(ModuleName.PreAlign, slotNo, slotNo + 1);
                 // If the Disable item is absent, the aligner is treated as not in use and its
                 // record is left alone.

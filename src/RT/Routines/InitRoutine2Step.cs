@@ -386,14 +386,13 @@ namespace EFEM.RT.Routines
 				}
 				++index;
 			}
-			// Any case other than a confirmed wafer on a present sensor deletes the aligner
-			// record, but only when an aligner is installed. This includes a missing sensor and a
-			// wafer record that already exists.
+			// A missing sensor or one that sees no wafer deletes the aligner record, but only when
+			// an aligner is installed; a wafer on the sensor keeps the record that exists.
 			if (DeviceModel.SensorPreAlignerWaferOn != null && DeviceModel.SensorPreAlignerWaferOn.Value == false && WaferManager.Instance.CheckNoWafer(ModuleName.Aligner, 0))
 			{
 				WaferManager.Instance.CreateWafer(ModuleName.Aligner, 0, WaferStatus.Normal);
 			}
-			else
+			else if (DeviceModel.SensorPreAlignerWaferOn == null || DeviceModel.SensorPreAlignerWaferOn.Value)
 			{
 				if (Singleton<DeviceDefineManager>.Instance.GetValue<bool>("AlignerInstalled") == true)
 					WaferManager.Instance.DeleteWafer(ModuleName.Aligner, 0);
