@@ -310,10 +310,9 @@ namespace EFEM.RT.Modules
                                 a.DestStaion = (int)target;
                                 a.DestSlot = 0;
                                 a.option = option;
-                                // The wafer ID is read at the source station and slot as the plan
-                                // is built; for a chained stop that is the buffer's slot 0, which
-                                // holds a wafer only once the earlier moves have run.
-                                a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                                // A chained stop's buffer slot 0 holds the wafer only once the
+                                // earlier moves have run, so the ID is read at the cassette slot.
+                                a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                                 moves.Add(a);
 
                                 LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
@@ -347,7 +346,7 @@ namespace EFEM.RT.Modules
                                 a.DestStaion = (int)target;
                                 a.DestSlot = 0;
                                 a.option = option;
-                                a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                                a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                                 moves.Add(a);
 
                                 LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
@@ -378,7 +377,7 @@ namespace EFEM.RT.Modules
                                 a.DestStaion = (int)target;
                                 a.DestSlot = 0;
                                 a.option = option;
-                                a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                                a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                                 moves.Add(a);
 
                                 LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
@@ -421,7 +420,7 @@ namespace EFEM.RT.Modules
                             a.DestStaion = (int)source;
                             a.DestSlot = i;
                             a.option = option;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
 
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
@@ -469,7 +468,7 @@ namespace EFEM.RT.Modules
                             a.DestStaion = (int)target;
                             a.DestSlot = 0;
                             a.option = (int)passThrough;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -516,7 +515,7 @@ namespace EFEM.RT.Modules
                             a.DestStaion = (int)target;
                             a.DestSlot = 0;
                             a.option = (int)passThrough;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -550,7 +549,7 @@ namespace EFEM.RT.Modules
                             // expects. It defaults to 7 when the configuration item is missing.
                             // Only the chained leg into VacuumBuffer1 or VacuumBuffer2 gets it.
                             a.DelayTimeBeforePick = SC.ContainsItem("Process.DelayBeforeWaferPutToLL") ? SC.GetValue<double>("Process.DelayBeforeWaferPutToLL") : 7;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -580,7 +579,7 @@ namespace EFEM.RT.Modules
                             a.DestSlot = 0;
                             a.option = (int)passThrough;
                             a.DelayTimeBeforePick = SC.ContainsItem("Process.DelayBeforeWaferPutToLL") ? SC.GetValue<double>("Process.DelayBeforeWaferPutToLL") : 7;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -612,7 +611,7 @@ namespace EFEM.RT.Modules
                             a.DestStaion = (int)target;
                             a.DestSlot = 0;
                             a.option = (int)passThrough;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -641,7 +640,7 @@ namespace EFEM.RT.Modules
                             a.DestStaion = (int)target;
                             a.DestSlot = 0;
                             a.option = (int)passThrough;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -670,7 +669,7 @@ namespace EFEM.RT.Modules
                             a.DestStaion = (int)target;
                             a.DestSlot = 0;
                             a.option = (int)passThrough;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -699,7 +698,7 @@ namespace EFEM.RT.Modules
                             a.DestStaion = (int)target;
                             a.DestSlot = 0;
                             a.option = (int)passThrough;
-                            a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                            a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                             moves.Add(a);
                             LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
                         }
@@ -743,7 +742,7 @@ namespace EFEM.RT.Modules
                         a.DestSlot = i;
                         a.option = (int)passThrough;
                         a.DelayTimeBeforePick = SC.ContainsItem("Process.DelayAfterWaferPickFromLL") ? SC.GetValue<double>("Process.DelayAfterWaferPickFromLL") : 14;
-                        a.WaferID = WaferManager.Instance.GetWaferID((ModuleName)a.SourceStaion, a.SourceSlot);
+                        a.WaferID = WaferManager.Instance.GetWaferID(source, i);
                         moves.Add(a);
 
                         LOG.Info(string.Format("Wafer Moved.{0},{1:D2} --->{2}{3:D2}", ((ModuleName)a.SourceStaion).ToString(), a.SourceSlot, ((ModuleName)a.DestStaion).ToString(), a.DestSlot));
@@ -1647,7 +1646,7 @@ namespace EFEM.RT.Modules
         /// <summary>
         /// Checks that each move in the snapshot ended with its recorded wafer ID at its
         /// destination. Every failure is logged, and the result is false if any one failed. Chained
-        /// moves carry the ID read when the plan was built, so the check follows those values.
+        /// moves carry the cassette wafer's ID read when the plan was built.
         /// </summary>
         public bool CheckResult()
         {
