@@ -167,7 +167,7 @@ namespace EFEM.RT.Modules
             {
                 // This loop runs over the parameter list, not the field, because the parameter
                 // hides the field of the same name.
-                Singleton<WaferManager>.Instance.UpdateWaferProcessStatus(task.SourceStaion, task.SourceSlot, EnumWaferProcessStatus.Processed);
+                Singleton<WaferManager>.Instance.UpdateWaferProcessStatus(task.SourceStaion, task.SourceSlot, EnumWaferProcessStatus.INPROCESS);
 
                 //update wafer id 
                 task.WaferID = Singleton<WaferManager>.Instance.GetWaferID(task.SourceStaion, task.SourceSlot);
