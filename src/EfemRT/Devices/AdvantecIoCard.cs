@@ -123,8 +123,9 @@ namespace EfemRT.Devices
                 if (_diCard == null)
                     return null;
 
-                // This returns the last values stored by DICard.Read, which this provider never
-                // calls, so it does not trigger a new hardware read.
+                if (!_diCard.Read())
+                    return null;
+
                 byte[] buffer = _diCard.DI;
                 if (buffer == null || buffer.Length == 0)
                     return null;
