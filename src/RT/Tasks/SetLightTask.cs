@@ -112,8 +112,7 @@ namespace EFEM.RT.Tasks
         }
 
         /// <summary>
-        /// Returns true once the port is idle and clamped, the CheckError result on error, and null
-        /// otherwise. An idle, unclamped port keeps Monitor returning null.
+        /// Returns true once the port is idle, the CheckError result on error, and null otherwise.
         /// </summary>
         public bool? Monitor(out string result, params string[] args)
         {
@@ -138,8 +137,7 @@ namespace EFEM.RT.Tasks
             //if read finished
             if (!device.IsBusy)
             {
-                if (device.ClampState == FoupClampState.Clamp)
-                    return true;
+                return true;
             }
 
             return null;
